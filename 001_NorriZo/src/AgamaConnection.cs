@@ -130,7 +130,7 @@ namespace NorriZo
         public void SelectCurve(Common.eAgamaCurveSel eAgamaCurveSel)
         {
             bool select = false;
-            if (eAgamaCurveSel == Common.eAgamaCurveSel.Variable)
+            if (eAgamaCurveSel == Common.eAgamaCurveSel.eVariable)
             {
                 select = true;
             }

@@ -51,6 +51,7 @@ public abstract class AgamaItem : ICloneable {
   public abstract void			SetInt16Vals(Int16[] vals);
   public abstract void			SetInt16Val(int idx, Int16 val);
   public abstract Int16			GetInt16Val(int i);
+  public Int16 GetInt16Val() { return GetInt16Val(0); }
   public abstract Int16[] 		GetInt16Vals();
   public abstract string          GetValueDisplayString(int idx);
   public         virtual string   GetValueDisplayString() {

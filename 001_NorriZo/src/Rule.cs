@@ -290,5 +290,173 @@ namespace NorriZo {
 			}
 		}
 	}
+
+
+	/// <summary> The empty rule, which always holds. </summary>
+	public class TrueExpression : Rule {
+		public override short Eval(AgamaItemSource env) {
+			return Rule.BoolAsInt16(true);
+		}
+		public override void PrettyPrintInternal(AgamaItemSource env, int priority, StringBuilder sb) {
+			sb.Append("true");
+		}
+		public override IEnumerable<string> GetReferencedItems() {
+			yield break;
+		}
+	}
+
+
+
+
+	/// <summary> An integer constant. </summary>
+	public class IntegerExpression : Rule {
+		public static bool IsInteger(string t) {
+			short i;
+			return short.TryParse(t, System.Globalization.NumberStyles.AllowLeadingSign, System.Globalization.CultureInfo.InvariantCulture, out i);
+		}
+
+		private short Value;
+		public IntegerExpression(short value) {
+			this.Value = value;
+		}
+		public override short Eval(AgamaItemSource env) {
+			return this.Value;
+		}
+		public override void PrettyPrintInternal(AgamaItemSource env, int priority, StringBuilder sb) {
+			sb.Append(this.Value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+		}
+		public override IEnumerable<string> GetReferencedItems() {
+			yield break;
+		}
+	}
+
+
+
+
+	/// <summary> An enumeration value, written as its AgamaEnum.Identifier ("e" + group + name). </summary>
+	public class EnumExpression : Rule {
+		/// <summary>
+		/// Decided by the token alone, since parsing has no item definitions: "e" followed by an
+		/// upper-case letter, as in "eModeOff".
+		/// </summary>
+		public static bool IsEnumerationValue(string t) {
+			return t.Length > 1 && t[0] == 'e' && char.IsUpper(t[1]);
+		}
+
+		private string Identifier;
+		public EnumExpression(string identifier) {
+			this.Identifier = identifier;
+		}
+		public override short Eval(AgamaItemSource env) {
+			return (short)env.ItemDef.GetEnumByIdentifier(this.Identifier).Value;
+		}
+		public override void PrettyPrintInternal(AgamaItemSource env, int priority, StringBuilder sb) {
+			try {
+				sb.Append(string.Format("\"{0}\"", env.ItemDef.GetEnumByIdentifier(this.Identifier).DisplayName));
+			} catch(KeyNotFoundException) {
+				sb.Append(this.Identifier);
+			}
+		}
+		public override IEnumerable<string> GetReferencedItems() {
+			yield break;
+		}
+	}
+
+
+
+
+	/// <summary> A function of one argument, written "name()" after its argument. </summary>
+	public class FunctionExpression : Rule {
+		public static bool IsFunction(string t) {
+			return t.Length > 2 && t.EndsWith("()");
+		}
+
+		private delegate short FuncDelegate(short arg);
+		private static Dictionary<string, FuncDelegate> Functions = new Dictionary<string, FuncDelegate>{
+			{ "abs()", delegate(short arg) { return (short)Math.Abs((int)arg); } }
+		};
+
+		private string Name;
+		private FuncDelegate Func;
+		private Rule Argument;
+		public FunctionExpression(string name, Rule argument) {
+			if(!Functions.TryGetValue(name, out this.Func)) {
+				throw new NoSuchFunctionException(string.Format("Unknown function in rule: {0}", name));
+			}
+			this.Name = name;
+			this.Argument = argument;
+		}
+		public override short Eval(AgamaItemSource env) {
+			return this.Func(this.Argument.Eval(env));
+		}
+		public override void PrettyPrintInternal(AgamaItemSource env, int priority, StringBuilder sb) {
+			sb.Append(this.Name.Substring(0, this.Name.Length - 1));
+			this.Argument.PrettyPrintInternal(env, 0, sb);
+			sb.Append(')');
+		}
+		public override IEnumerable<string> GetReferencedItems() {
+			return this.Argument.GetReferencedItems();
+		}
+	}
+
+
+
+
+	/// <summary> The first value of an item of the source. </summary>
+	public class ItemExpression : Rule {
+		private string Name;
+		public ItemExpression(string name) {
+			this.Name = name;
+		}
+		public override short Eval(AgamaItemSource env) {
+			AgamaItem item;
+			try {
+				item = env.GetItem(this.Name);
+			} catch(KeyNotFoundException) {
+				throw new NoSuchVariableException(string.Format("Unknown item in rule: {0}", this.Name));
+			}
+			return item.GetInt16Val(0);
+		}
+		/// <summary> Prints the item's quoted description, taken from the definitions so a connection is not read. </summary>
+		public override void PrettyPrintInternal(AgamaItemSource env, int priority, StringBuilder sb) {
+			if(env.ItemDef.HasItem(this.Name)) {
+				sb.Append(env.ItemDef.GetItem(this.Name).GetDescriptionDisplayStringQuoted());
+			} else {
+				sb.Append(this.Name);
+			}
+		}
+		public override IEnumerable<string> GetReferencedItems() {
+			yield return this.Name;
+		}
+	}
+
+
+
+
+	/// <summary> A unary operator: "!" (logical not) or "~" (bitwise not). </summary>
+	public class UnaryExpression : Rule {
+		public static bool IsUnaryOperator(string op) {
+			return op == "!" || op == "~";
+		}
+
+		private const int UnaryPriority = 8;
+		private string Symbol;
+		private Rule Operand;
+		public UnaryExpression(string op, Rule operand) {
+			this.Symbol = op;
+			this.Operand = operand;
+		}
+		public override short Eval(AgamaItemSource env) {
+			short v = this.Operand.Eval(env);
+			return this.Symbol == "!" ? Rule.BoolAsInt16(!Rule.Int16AsBool(v)) : (short)~v;
+		}
+		public override void PrettyPrintInternal(AgamaItemSource env, int priority, StringBuilder sb) {
+			sb.Append(this.Symbol);
+			this.Operand.PrettyPrintInternal(env, UnaryPriority, sb);
+		}
+		public override IEnumerable<string> GetReferencedItems() {
+			return this.Operand.GetReferencedItems();
+		}
+	}
 	#endregion
 }
