@@ -136,14 +136,14 @@ namespace NorriZo
         /// </summary>
         public LockoutSnapshot[] GetLockoutSnapshots(ProgressReportCallbackWithoutTotal dataCallback)
         {
-            // These lists are created once, outside the loop, so each snapshot's environment and
-            // DisplayOrder also hold the items of every earlier snapshot.
-            List<AgamaItem> itms = new List<AgamaItem>();
-            List<string> lkSumOrder = new List<string>();
             var los = new List<LockoutSnapshot>();
             int offset = 0;
             for (int i = 0; i < loCnt; i++)
             {
+                // These lists are created per snapshot, so each snapshot's environment and
+                // DisplayOrder hold only its own items.
+                List<AgamaItem> itms = new List<AgamaItem>();
+                List<string> lkSumOrder = new List<string>();
 
                 ProgressReportCallbackWithoutTotal newcb = delegate(int soFar)
                 {

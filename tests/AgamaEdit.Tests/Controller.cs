@@ -1,0 +1,45 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using NorriZo;
+
+namespace NorriZo.Tests {
+
+  /// <summary>
+  /// Runs stubs/start-controller.sh (the controller stand-in behind a pseudo-terminal) for one
+  /// test. The test process must run with stubs/ptyshim.so preloaded, as tests/run-tests.sh does.
+  /// </summary>
+  public sealed class Controller : IDisposable {
+    readonly Process process;
+    public readonly string Port = Path.Combine(Path.GetTempPath(), "agama-pty-" + Guid.NewGuid().ToString("N"));
+
+    public static string RepoRoot {
+      get {
+        var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+        while (!Directory.Exists(Path.Combine(dir.FullName, "stubs"))) dir = dir.Parent;
+        return dir.FullName;
+      }
+    }
+
+    public Controller(int version = 1, int securityLevel = 6) {
+      var script = Path.Combine(RepoRoot, "stubs", "start-controller.sh");
+      var info = new ProcessStartInfo("sh", string.Format("\"{0}\" \"{1}\" {2} {3}", script, Port, version, securityLevel));
+      info.UseShellExecute = false;
+      process = Process.Start(info);
+      var sw = Stopwatch.StartNew();
+      while (!File.Exists(Port)) {
+        if (sw.ElapsedMilliseconds > 30000 || process.HasExited) throw new Exception("controller stand-in did not start");
+        Thread.Sleep(100);
+      }
+    }
+
+    public AgamaConnection Connect() {
+      return new AgamaConnection(new ModbusAscii(new AgamaSerial(Port)));
+    }
+
+    public void Dispose() {
+      try { process.Kill(); process.WaitForExit(5000); } catch (InvalidOperationException) { }
+    }
+  }
+}
