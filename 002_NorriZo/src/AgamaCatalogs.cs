@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using AgamaEditLibrary;
 
 namespace NorriZo {
   //-----------------------------------------------------------------
@@ -92,7 +91,8 @@ namespace NorriZo {
     static void ItemGrid_SelectionChanged(object sender, EventArgs e)
     {
       DataGridView gv = (DataGridView)sender;
-      if (gv.CurrentCell != null)
+      // Moving to the cell it is already on would raise SelectionChanged again under Mono.
+      if (gv.CurrentCell != null && gv.CurrentCell.ColumnIndex != gv.Columns["Value"].Index)
         gv.CurrentCell = gv["Value", gv.CurrentCell.RowIndex];
     }
 

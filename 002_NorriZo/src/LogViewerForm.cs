@@ -168,7 +168,7 @@ namespace NorriZo
             // when called from user, it is prompted by the save button.
             if (saveFileDialog1.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                AlrafenCsv.WriteLogCsv(saveFileDialog1.FileName, lockouts, events);
+                AgamaCsv.WriteLogCsv(saveFileDialog1.FileName, lockouts, events);
             }
         }
 
