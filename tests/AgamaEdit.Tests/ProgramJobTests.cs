@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Printing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using NorriZo;
+using Xunit;
+
+namespace NorriZo.Tests {
+
+  /// <summary>The jobs the program part joins: start, item grids, viewers and the printout (under Xvfb).</summary>
+  public class ProgramJobTests {
+
+    static AgamaItemEnvironment Template(int version) {
+      List<string> unknown, missing;
+      return AgamaCsv.ReadParameterCsv(TemplatePath(version), out unknown, out missing);
+    }
+
+    static string TemplatePath(int version) {
+      return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "templates", version.ToString(), "Gas Boiler.fxf");
+    }
+
+    static T Field<T>(object owner, string name) {
+      return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+    }
+
+    static T ControlOf<T>(Control parent) where T : Control {
+      foreach (Control c in parent.Controls) {
+        if (c is T) return (T)c;
+        var inner = ControlOf<T>(c);
+        if (inner != null) return inner;
+      }
+      return null;
+    }
+
+    static List<string> Column(DataGridView gv, string column) {
+      return gv.Rows.Cast<DataGridViewRow>().Select(r => Convert.ToString(r.Cells[column].Value)).ToList();
+    }
+
+    [Fact]
+    public void StartsWithAFileAndOffersTheTemplates() {
+      using (var form = new MainForm(TemplatePath(1), true)) {
+        form.Show();
+        Application.DoEvents();
+        var grid = Field<DataGridView>(form, "ItemsGridView");
+        Assert.Contains("60", Column(grid, "Value"));
+        Assert.Contains("R1.0", Field<ToolStripStatusLabel>(form, "toolStripStatusLabelVersion").Text);
+        Assert.Equal("FlexFit File: Gas Boiler.fxf", Field<ToolStripStatusLabel>(form, "toolStripStatusLabelCsv").Text);
+        Assert.True(Field<ToolStripMenuItem>(form, "ToolStripMenuItemSetSerialNumber").Available);
+        var newItems = Field<ToolStripMenuItem>(form, "ToolStripMenuItemNew").DropDownItems.Cast<ToolStripItem>().Select(i => i.Text);
+        Assert.Equal(new[] { "&Default", "", "Gas Boiler" }, newItems);
+        form.Close();
+      }
+      using (var form = new MainForm(null, false)) {
+        Assert.False(Field<ToolStripMenuItem>(form, "ToolStripMenuItemSetSerialNumber").Available);
+      }
+    }
+
+    [Fact]
+    public void ItemGridEditsGoThroughTheSource() {
+      var env = AgamaItemDef.GetItemDef(1).NewDefaultPersistentEnvironment();
+      env.Dirty = false;
+      using (var gv = new DataGridView { AllowUserToAddRows = false }) {
+        AgamaCatalogs.SetUpItemGrid(gv, env);
+        gv.Rows.Add(AgamaCatalogs.ListViewItemForAgamaItem(env.GetItem("pPurgeTime"), true));
+        gv.Rows.Add(AgamaCatalogs.ListViewItemForAgamaItem(env.GetItem("pAuxInputDelay"), true, 1));
+        Assert.Equal(new[] { "0", "0" }, Column(gv, "Min"));
+        gv["Value", 0].Value = "45";
+        gv["Value", 1].Value = "9";
+        Assert.Equal("45", env.GetItem("pPurgeTime").GetStringValue(0));
+        Assert.Equal(new[] { "5", "9", "5" }, env.GetItem("pAuxInputDelay").GetStringValues());
+        Assert.True(env.Dirty);
+        Assert.Equal(new[] { "45", "9" }, Column(gv, "Value"));
+        Assert.Equal("Aux input delay (s) 2", Column(gv, "Desc")[1]);
+      }
+    }
+
+    [Fact]
+    public void LogViewerPairsLockoutEventsWithSnapshots() {
+      var def = AgamaItemDef.GetItemDef(1);
+      Func<DateTime, string, LockoutSnapshot> snapshot = (time, msg) => {
+        var s = new LockoutSnapshot { Timestamp = time, Message = msg, Environment = new AgamaItemEnvironment(def), DisplayOrder = new[] { "vFlameSignal" } };
+        s.Environment.PutItem(def.GetNewItem("vFlameSignal"));
+        return s;
+      };
+      Func<DateTime, string, string, EventRecord> evt = (time, type, msg) =>
+        new EventRecord { ItemDef = def, Timestamp = time, Message = msg, Type = def.GetEnum("EventHistoryType", type) };
+      var t0 = new DateTime(2024, 3, 14, 8, 15, 0);
+      var snaps = new[] { snapshot(t0, "LOCKOUT: Flame failure"), snapshot(t0.AddDays(30), "LOCKOUT: Limit open") };
+      var events = new[] { evt(t0.AddMinutes(-17), "PowerOn", "Power on"), evt(t0, "Lockout", "Flame failure"), evt(t0.AddDays(3), "Alarm", "Stack hot") };
+      using (var form = new LogViewerForm(snaps, events, "log.flg")) {
+        form.Show();
+        Application.DoEvents();
+        var gv = ControlOf<DataGridView>(form);
+        Assert.Equal(new[] { "Limit open", "Stack hot", "Flame failure", "Power on" }, Column(gv, "Message"));
+        Assert.Equal(new object[] { 0, null, 1, null }, gv.Rows.Cast<DataGridViewRow>().Select(r => r.Tag));
+        Assert.Equal("...", gv["Items", 2].Value);
+        Assert.Equal("Log Viewer : log.flg", form.Text);
+        form.Close();
+      }
+      using (var view = new LockoutSnapshotForm(snaps[0])) {
+        view.Show();
+        Application.DoEvents();
+        var gv = ControlOf<DataGridView>(view);
+        Assert.Equal(new[] { def.GetItem("vFlameSignal").Description }, Column(gv, "Desc"));
+        Assert.False(gv.Columns.Contains("Min"));
+        view.Close();
+      }
+    }
+
+    [Fact]
+    public void CurveViewerShowsTheSetsPointsPerCurve() {
+      var env = Template(1);
+      using (var form = new CurveViewerForm(env)) {
+        form.Show();
+        Application.DoEvents();
+        var gv = ControlOf<DataGridView>(form);
+        Assert.Equal(3, gv.Rows.Count);
+        var fuel = env.GetItem("ccFuel_1_VariableSpeed").GetStringValues().Take(3);
+        Assert.Equal(fuel, gv.Rows.Cast<DataGridViewRow>().Select(r => Convert.ToString(r.Cells[1].Value)));
+        Assert.Equal(4, ControlOf<ComboBox>(form).Items.Count);
+        form.Close();
+      }
+    }
+
+    [Fact]
+    public void PrintoutCoversParametersCurvesAndServos() {
+      var env = Template(1);
+      var servos = new ServoData();
+      servos.GetServoData(env);
+      Assert.Equal(new[] { "Servo", "Servo function", "Servo maximum position", "Servo minimum position" }, servos.ServoColumnHeaders);
+      Assert.Equal(4, servos.Values.Count);
+      Assert.Equal(env.GetItem("pServoFunction").GetValueDisplayString(1), servos.Values[1][1]);
+
+      // Printing needs an installed printer under Mono, so the form's page handler draws on a bitmap.
+      using (var form = new MainForm(TemplatePath(1), false))
+      using (var bitmap = new Bitmap(850, 1100))
+      using (var g = Graphics.FromImage(bitmap)) {
+        var handler = typeof(MainForm).GetMethod("AgamaPrintDocument_PrintPage", BindingFlags.Instance | BindingFlags.NonPublic);
+        int pages = 0;
+        PrintPageEventArgs e;
+        do {
+          e = new PrintPageEventArgs(g, new Rectangle(100, 100, 650, 900), new Rectangle(0, 0, 850, 1100), null);
+          handler.Invoke(form, new object[] { null, e });
+          pages++;
+        } while (e.HasMorePages && pages < 50);
+        Assert.False(e.HasMorePages);
+        Assert.InRange(pages, 3, 49);
+        Assert.Equal(0, Field<int>(form, "PrintPageNumber"));
+      }
+    }
+  }
+}
