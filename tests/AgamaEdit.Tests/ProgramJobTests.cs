@@ -152,5 +152,47 @@ namespace NorriZo.Tests {
         Assert.Equal(0, Field<int>(form, "PrintPageNumber"));
       }
     }
+
+    [Fact]
+    public void RecentFilesAreListedInlineAndKeptInTheRegistry() {
+      string key = @"SOFTWARE\AgamaEditTests\" + Guid.NewGuid().ToString("N");
+      var clicked = new List<string>();
+      using (var file = new ToolStripMenuItem("&File")) {
+        var placeholder = new ToolStripMenuItem("Recent Files");
+        file.DropDownItems.AddRange(new ToolStripItem[] { new ToolStripMenuItem("&Open"), placeholder, new ToolStripMenuItem("E&xit") });
+        var mru = new MruStripMenuInline(file, placeholder, (number, name) => clicked.Add(number + " " + name), key, 2);
+        mru.AddFile("/data/a.fxf");
+        mru.AddFile("/data/b.fxf");
+        mru.AddFile("/data/c.fxf");
+        Assert.Equal(new[] { "&Open", "Recent Files", "&1 c.fxf", "&2 b.fxf", "E&xit" }, file.DropDownItems.Cast<ToolStripItem>().Select(i => i.Text));
+        file.DropDownItems[3].PerformClick();
+        Assert.Equal(new[] { "2 /data/b.fxf" }, clicked);
+        mru.SetFirstFile(2);
+        mru.SaveToRegistry();
+
+        var reloaded = new MruStripMenuInline(file, placeholder, (number, name) => { }, key, 2);
+        mru.RemoveFile(1);
+        mru.RemoveFile(1);
+        reloaded.LoadFromRegistry();
+        Assert.Equal(new[] { "&Open", "Recent Files", "&1 b.fxf", "&2 c.fxf", "E&xit" }, file.DropDownItems.Cast<ToolStripItem>().Select(i => i.Text));
+      }
+      Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(key);
+    }
+
+    [Fact]
+    public void ReadLogsFormDownloadsFromTheController() {
+      using (var ctl = new Controller(1, 6)) {
+        var conn = ctl.Connect();
+        try {
+          using (var form = new ReadLogsForm(conn)) {
+            Assert.Equal(DialogResult.OK, form.ShowDialog());
+            Assert.Equal(2, form.LockoutSnapshots.Length);
+            Assert.Equal(3, form.EventRecords.Length);
+          }
+        } finally {
+          conn.Close();
+        }
+      }
+    }
   }
 }
