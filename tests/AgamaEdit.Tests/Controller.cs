@@ -40,6 +40,7 @@ namespace NorriZo.Tests {
 
     public void Dispose() {
       try { process.Kill(); process.WaitForExit(5000); } catch (InvalidOperationException) { }
+      File.Delete(Port);
     }
   }
 }
