@@ -10,7 +10,7 @@ namespace NorriZo.Tests {
   /// <summary>The controller jobs through AgamaSerial, ModbusAscii and AgamaConnection on the stand-in.</summary>
   public class ControllerJobTests {
 
-    static AgamaItemEnvironment Template(int version) {
+    internal static AgamaItemEnvironment Template(int version) {
       List<string> unknown, missing;
       var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "templates", version.ToString(), "Gas Boiler.fxf");
       var env = AgamaCsv.ReadParameterCsv(path, out unknown, out missing);

@@ -14,11 +14,6 @@ namespace NorriZo.Tests {
   /// <summary>The jobs the program part joins: start, item grids, viewers and the printout (under Xvfb).</summary>
   public class ProgramJobTests {
 
-    static AgamaItemEnvironment Template(int version) {
-      List<string> unknown, missing;
-      return AgamaCsv.ReadParameterCsv(TemplatePath(version), out unknown, out missing);
-    }
-
     static string TemplatePath(int version) {
       return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "templates", version.ToString(), "Gas Boiler.fxf");
     }
@@ -113,7 +108,7 @@ namespace NorriZo.Tests {
 
     [Fact]
     public void CurveViewerShowsTheSetsPointsPerCurve() {
-      var env = Template(1);
+      var env = ControllerJobTests.Template(1);
       using (var form = new CurveViewerForm(env)) {
         form.Show();
         Application.DoEvents();
@@ -128,7 +123,7 @@ namespace NorriZo.Tests {
 
     [Fact]
     public void PrintoutCoversParametersCurvesAndServos() {
-      var env = Template(1);
+      var env = ControllerJobTests.Template(1);
       var servos = new ServoData();
       servos.GetServoData(env);
       Assert.Equal(new[] { "Servo", "Servo function", "Servo maximum position", "Servo minimum position" }, servos.ServoColumnHeaders);
