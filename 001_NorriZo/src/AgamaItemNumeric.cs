@@ -43,8 +43,13 @@ public abstract class AgamaItemNumeric<T> : AgamaItem where T : struct, ICompara
     return ToLong(v).ToString(CultureInfo.InvariantCulture);
   }
 
+  /// <summary>Raw integer text, as in the definitions' Default and Limits.</summary>
+  private T ParseRaw(string s) {
+    return FromLong(long.Parse(s, NumberStyles.Integer, CultureInfo.InvariantCulture));
+  }
+
   protected virtual T ParseValue(string s) {
-    return FromLong(long.Parse(s.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture));
+    return ParseRaw(s.Trim());
   }
 
   public T    GetRawValue(int i)      { return Values[i]; }
@@ -57,8 +62,8 @@ public abstract class AgamaItemNumeric<T> : AgamaItem where T : struct, ICompara
 
   public override int MBCount { get { return Values.Length * WordsPerValue; } }
 
-  public override void ParseMin(string s) { Min = FromLong(long.Parse(s, NumberStyles.Integer, CultureInfo.InvariantCulture)); }
-  public override void ParseMax(string s) { Max = FromLong(long.Parse(s, NumberStyles.Integer, CultureInfo.InvariantCulture)); }
+  public override void ParseMin(string s) { Min = ParseRaw(s); }
+  public override void ParseMax(string s) { Max = ParseRaw(s); }
 
   public override object Clone() {
     var copy = (AgamaItemNumeric<T>)MemberwiseClone();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -12,6 +13,7 @@ namespace NorriZo.Tests {
   /// </summary>
   public sealed class Controller : IDisposable {
     readonly Process process;
+    readonly List<AgamaConnection> connections = new List<AgamaConnection>();
     public readonly string Port = Path.Combine(Path.GetTempPath(), "agama-pty-" + Guid.NewGuid().ToString("N"));
 
     public static string RepoRoot {
@@ -34,11 +36,15 @@ namespace NorriZo.Tests {
       }
     }
 
+    /// <summary>A connection to the stand-in, closed when the controller is disposed.</summary>
     public AgamaConnection Connect() {
-      return new AgamaConnection(new ModbusAscii(new AgamaSerial(Port)));
+      var conn = new AgamaConnection(new ModbusAscii(new AgamaSerial(Port)));
+      connections.Add(conn);
+      return conn;
     }
 
     public void Dispose() {
+      foreach (var conn in connections) conn.Close();
       try { process.Kill(); process.WaitForExit(5000); } catch (InvalidOperationException) { }
       File.Delete(Port);
     }

@@ -178,14 +178,10 @@ namespace NorriZo.Tests {
     public void ReadLogsFormDownloadsFromTheController() {
       using (var ctl = new Controller(1, 6)) {
         var conn = ctl.Connect();
-        try {
-          using (var form = new ReadLogsForm(conn)) {
-            Assert.Equal(DialogResult.OK, form.ShowDialog());
-            Assert.Equal(2, form.LockoutSnapshots.Length);
-            Assert.Equal(3, form.EventRecords.Length);
-          }
-        } finally {
-          conn.Close();
+        using (var form = new ReadLogsForm(conn)) {
+          Assert.Equal(DialogResult.OK, form.ShowDialog());
+          Assert.Equal(2, form.LockoutSnapshots.Length);
+          Assert.Equal(3, form.EventRecords.Length);
         }
       }
     }
