@@ -133,9 +133,10 @@ namespace NorriZo {
       {
         if (item.EnumGroupName != null)
         {
-          // The dropdown lists values from min upward, so the selected position is offset by min.
-          // With min 2, the third entry (index 2) stores 4.
-          int enumIdx = ((DataGridViewComboBoxEditingControl)gv.EditingControl).SelectedIndex + item.GetMin().GetInt16Val(0);
+          // The dropdown lists values from min upward, so the position of the cell's value in its
+          // list is offset by min. With min 2, the third entry (index 2) stores 4.
+          DataGridViewComboBoxCell cell = (DataGridViewComboBoxCell)gv[e.ColumnIndex, e.RowIndex];
+          int enumIdx = cell.Items.IndexOf(cell.Value) + item.GetMin().GetInt16Val(0);
           newItem.SetInt16Val(idx, (short)enumIdx);
           itemSourceForGrid.PutItem(newItem);
         }
@@ -154,8 +155,13 @@ namespace NorriZo {
         MessageBox.Show(string.Format("The value for {0} was not accepted.\nReason: {1}",
             newItem.GetDescriptionDisplayStringQuoted(), exc.Message), "Value Entry Error", MessageBoxButtons.OK);
       }
-      // Runs after errors too, so a rejected entry is replaced by the stored value.
-      RefreshItemValues(itemSourceForGrid, gv);
+      // Runs after errors too, so a rejected entry is replaced by the stored value. While the cell
+      // is still in edit mode it runs once the edit has ended, since removing its row ends the edit
+      // again and, under Mono, commits the same text again.
+      if (gv.IsCurrentCellInEditMode)
+        gv.BeginInvoke((MethodInvoker)(() => RefreshItemValues(itemSourceForGrid, gv)));
+      else
+        RefreshItemValues(itemSourceForGrid, gv);
     }
 
     private static void ItemGrid_CellClick(object sender, DataGridViewCellEventArgs e)
@@ -307,6 +313,9 @@ namespace NorriZo {
     public static void SetUpItemGrid(DataGridView gv, AgamaItemSource env, AgamaCatalogWriteMode writeMode)
     {
       gv.Tag = env;
+      // Under Mono the first use of a BindingContext, made when a drop-down cell starts editing,
+      // commits that cell's still empty editor; one of the grid's own is there from the start.
+      gv.BindingContext = new BindingContext();
       gv.Rows.Clear();
       gv.Columns.Clear();
       // Column order must match the cell order built in ListViewItemForAgamaItem: Pos, DocNum

@@ -83,6 +83,8 @@ namespace NorriZo
                     row.Add(pt < item.ValueCount ? item.GetValueDisplayString(pt) : "");
                 CurveGridView.Rows.Add(row.ToArray());
             }
+            // Mono does not size AllCells columns again once the rows are in.
+            CurveGridView.AutoResizeColumns(DataGridViewAutoSizeColumnsMode.AllCells);
         }
 
         private void InitializeComponent()

@@ -983,6 +983,14 @@ namespace NorriZo
 
         #region Item Context Menu
 
+        private void ItemsGridView_CellMouseClick(object sender, DataGridViewCellMouseEventArgs e)
+        {
+            // Mono's grid shows no row menu on right-click, so the row's own menu is shown here.
+            // Rows rebuilt by RefreshItemValues have none.
+            if (e.Button == MouseButtons.Right && e.RowIndex >= 0 && ItemsGridView.Rows[e.RowIndex].ContextMenuStrip != null)
+                ItemsGridView.Rows[e.RowIndex].ContextMenuStrip.Show(Cursor.Position);
+        }
+
         private void ItemContextMenuItemGroupJump_Click(object sender, EventArgs e)
         {
             // The row Tag holds an ItemTag, and the jump goes to the first group the item belongs
@@ -2161,6 +2169,7 @@ namespace NorriZo
             this.ItemsGridView.SelectionMode = System.Windows.Forms.DataGridViewSelectionMode.FullRowSelect;
             this.ItemsGridView.Size = new System.Drawing.Size(626, 464);
             this.ItemsGridView.TabIndex = 6;
+            this.ItemsGridView.CellMouseClick += new System.Windows.Forms.DataGridViewCellMouseEventHandler(this.ItemsGridView_CellMouseClick);
             // 
             // buttonClearSearch
             // 

@@ -54,22 +54,58 @@ namespace NorriZo.Tests {
       }
     }
 
+    /// <summary>Edits a Value cell as a user does: current cell, editor, text or choice, end of the edit.</summary>
+    static void EditCell(DataGridView gv, int row, string text) {
+      gv.CurrentCell = gv["Value", row];
+      Assert.True(gv.BeginEdit(true));
+      var combo = gv.EditingControl as ComboBox;
+      if (combo != null) combo.SelectedItem = text;
+      else gv.EditingControl.Text = text;
+      Assert.True(gv.EndEdit());
+      Application.DoEvents();
+    }
+
     [Fact]
     public void ItemGridEditsGoThroughTheSource() {
       var env = AgamaItemDef.GetItemDef(1).NewDefaultPersistentEnvironment();
       env.Dirty = false;
-      using (var gv = new DataGridView { AllowUserToAddRows = false }) {
+      using (var form = new Form())
+      using (var gv = new DataGridView { AllowUserToAddRows = false, Dock = DockStyle.Fill }) {
+        form.Controls.Add(gv);
         AgamaCatalogs.SetUpItemGrid(gv, env);
         gv.Rows.Add(AgamaCatalogs.ListViewItemForAgamaItem(env.GetItem("pPurgeTime"), true));
         gv.Rows.Add(AgamaCatalogs.ListViewItemForAgamaItem(env.GetItem("pAuxInputDelay"), true, 1));
-        Assert.Equal(new[] { "0", "0" }, Column(gv, "Min"));
-        gv["Value", 0].Value = "45";
-        gv["Value", 1].Value = "9";
+        gv.Rows.Add(AgamaCatalogs.ListViewItemForAgamaItem(env.GetItem("pFuel1Type"), true));
+        form.Show();
+        Application.DoEvents();
+        Assert.Equal(new[] { "0", "0", "" }, Column(gv, "Min"));
+        EditCell(gv, 0, "45");
+        EditCell(gv, 1, "9");
+        EditCell(gv, 2, "Propane");
         Assert.Equal("45", env.GetItem("pPurgeTime").GetStringValue(0));
         Assert.Equal(new[] { "5", "9", "5" }, env.GetItem("pAuxInputDelay").GetStringValues());
+        Assert.Equal("Propane", env.GetItem("pFuel1Type").GetValueDisplayString());
         Assert.True(env.Dirty);
-        Assert.Equal(new[] { "45", "9" }, Column(gv, "Value"));
+        Assert.Equal(new[] { "45", "9", "Propane" }, Column(gv, "Value"));
         Assert.Equal("Aux input delay (s) 2", Column(gv, "Desc")[1]);
+        form.Close();
+      }
+    }
+
+    [Fact]
+    public void RowMenuJumpsToTheItemsGroup() {
+      using (var form = new MainForm(TemplatePath(1), false)) {
+        form.Show();
+        Application.DoEvents();
+        var grid = Field<DataGridView>(form, "ItemsGridView");
+        int row = Column(grid, "Desc").IndexOf("Pre-purge time (s)");
+        var click = new DataGridViewCellMouseEventArgs(2, row, 5, 5, new MouseEventArgs(MouseButtons.Right, 1, 0, 0, 0));
+        typeof(DataGridView).GetMethod("OnCellMouseClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid, new object[] { click });
+        var menu = grid.Rows[row].ContextMenuStrip;
+        Assert.True(menu.Visible);
+        menu.Items[0].PerformClick();
+        Assert.Equal("Burner", Field<TreeView>(form, "treeViewGroups").SelectedNode.Text);
+        form.Close();
       }
     }
 
@@ -116,6 +152,9 @@ namespace NorriZo.Tests {
         Assert.Equal(3, gv.Rows.Count);
         var fuel = env.GetItem("ccFuel_1_VariableSpeed").GetStringValues().Take(3);
         Assert.Equal(fuel, gv.Rows.Cast<DataGridViewRow>().Select(r => Convert.ToString(r.Cells[1].Value)));
+        // Each column is wide enough for its cells, so "1000" is not cut.
+        Assert.All(gv.Rows.Cast<DataGridViewRow>().SelectMany(r => r.Cells.Cast<DataGridViewCell>()),
+          c => Assert.True(c.OwningColumn.Width >= c.PreferredSize.Width, Convert.ToString(c.Value)));
         Assert.Equal(4, ControlOf<ComboBox>(form).Items.Count);
         form.Close();
       }
