@@ -235,55 +235,61 @@ namespace NorriZo
             if (switchedVariable.Count > 0 || switchedFixed.Count > 0)
             {
                 // Holds the curve lock while the curve is switched and the reads are made. The
-                // lock is released after both passes.
+                // lock is released after both passes, or when a read or status wait throws.
                 this.SetCurveLock(true);
-                // Key 0x1 is compared with the status register for the variable pass, and 0x2 for
-                // the fixed pass. The same key is turned into the curve selection.
-                foreach (KeyValuePair<Int32, List<AgamaItem>> item
-                    in new KeyValuePair<Int32, List<AgamaItem>>[] {
-                        new KeyValuePair<Int32, List<AgamaItem>>(0x1, switchedVariable),
-                        new KeyValuePair<Int32, List<AgamaItem>>(0x2, switchedFixed)
-                    }
-                    )
+                try
                 {
-                    Int32 public_boolean_value = item.Key;
-                    List<AgamaItem> curveItems = item.Value;
-
-                    // Group items by Curve status register
-                    Dictionary<string, List<AgamaItem>> itemgroups = GroupByStatus(curveItems);
-                    Dictionary<int, UInt16> someMBResults = new Dictionary<int, UInt16>();
-
-                    //Do the switching
-                    SelectCurve(Helper.SwitchSettingToCurveSel(public_boolean_value));
-                    // Each group shares one status register, so the curve is confirmed once per
-                    // group and not once per item.
-                    foreach (KeyValuePair<string, List<AgamaItem>> thing in itemgroups)
+                    // Key 0x1 is compared with the status register for the variable pass, and 0x2 for
+                    // the fixed pass. The same key is turned into the curve selection.
+                    foreach (KeyValuePair<Int32, List<AgamaItem>> item
+                        in new KeyValuePair<Int32, List<AgamaItem>>[] {
+                            new KeyValuePair<Int32, List<AgamaItem>>(0x1, switchedVariable),
+                            new KeyValuePair<Int32, List<AgamaItem>>(0x2, switchedFixed)
+                        }
+                        )
                     {
-                        string statusRegisterName = thing.Key;
-                        List<AgamaItem> thisGroup = thing.Value;
+                        Int32 public_boolean_value = item.Key;
+                        List<AgamaItem> curveItems = item.Value;
 
-                        // Registers are read only after the status register shows the selected
-                        // curve, so the values come from the intended curve.
-                        this.WaitForCurveStatusMatch(statusRegisterName, (UInt16)public_boolean_value);
-                        List<Int32> switchedAddrs = GetAllModBusAddrs(thisGroup);
-                        foreach (KeyValuePair<Int32, UInt16> pair in MBConnection.PollReadAny(switchedAddrs))
+                        // Group items by Curve status register
+                        Dictionary<string, List<AgamaItem>> itemgroups = GroupByStatus(curveItems);
+                        Dictionary<int, UInt16> someMBResults = new Dictionary<int, UInt16>();
+
+                        //Do the switching
+                        SelectCurve(Helper.SwitchSettingToCurveSel(public_boolean_value));
+                        // Each group shares one status register, so the curve is confirmed once per
+                        // group and not once per item.
+                        foreach (KeyValuePair<string, List<AgamaItem>> thing in itemgroups)
                         {
-                            someMBResults[pair.Key] = pair.Value;
-                            callback(sofar++, mbCount);
+                            string statusRegisterName = thing.Key;
+                            List<AgamaItem> thisGroup = thing.Value;
+
+                            // Registers are read only after the status register shows the selected
+                            // curve, so the values come from the intended curve.
+                            this.WaitForCurveStatusMatch(statusRegisterName, (UInt16)public_boolean_value);
+                            List<Int32> switchedAddrs = GetAllModBusAddrs(thisGroup);
+                            foreach (KeyValuePair<Int32, UInt16> pair in MBConnection.PollReadAny(switchedAddrs))
+                            {
+                                someMBResults[pair.Key] = pair.Value;
+                                callback(sofar++, mbCount);
+                            }
+
+                            // A second check after the reads makes the values fail if the curve
+                            // changed while they were being read.
+                            this.WaitForCurveStatusMatch(statusRegisterName, (UInt16)public_boolean_value); //Check the curve didn't change whilst we're reading
                         }
 
-                        // A second check after the reads makes the values fail if the curve
-                        // changed while they were being read.
-                        this.WaitForCurveStatusMatch(statusRegisterName, (UInt16)public_boolean_value); //Check the curve didn't change whilst we're reading
-                    }
-
-                    foreach (AgamaItem i in curveItems)
-                    {
-                        AgamaItemValueFromModBus(i, someMBResults);
-                        yield return i;
+                        foreach (AgamaItem i in curveItems)
+                        {
+                            AgamaItemValueFromModBus(i, someMBResults);
+                            yield return i;
+                        }
                     }
                 }
-                this.SetCurveLock(false);
+                finally
+                {
+                    this.SetCurveLock(false);
+                }
             }
         }
 
@@ -410,74 +416,86 @@ namespace NorriZo
             Int32 mbCount = CountModBusAddresses(items);
             Int32 sofar = 0;
 
-            // The USB write enable stays on until the RAM dirty wait at the end finishes.
+            // The USB write enable stays on until the RAM dirty wait at the end finishes. It and the
+            // curve lock are released even when a write or a curve status wait throws.
             this.SetUsbWriteLock(true);
-
-            //Group the Items
-            List<AgamaItem> unswitched;
-            List<AgamaItem> switchedVariable;
-            List<AgamaItem> switchedFixed;
-            GroupSwitchedItems(items, out unswitched, out switchedVariable, out switchedFixed);
-
-            Dictionary<Int32, UInt16> unswitchedwrites = ModBusWritesForAgamaItems(unswitched);
-            List<ModbusAscii.ModBusWritePoll> unswitchedpolls = MBConnection.PollsForAny(unswitchedwrites);
-            for (Int32 i = 0; i < unswitchedpolls.Count; i++)
+            try
             {
-                MBConnection.TryWritePoll(unswitchedpolls[i]);
-                sofar += unswitchedpolls[i].Size;
-                callback(sofar, mbCount);
-            }
+                //Group the Items
+                List<AgamaItem> unswitched;
+                List<AgamaItem> switchedVariable;
+                List<AgamaItem> switchedFixed;
+                GroupSwitchedItems(items, out unswitched, out switchedVariable, out switchedFixed);
 
-            //Write the Switched Items
-            if (switchedVariable.Count > 0 || switchedFixed.Count > 0)
-            {
-                this.SetCurveLock(true);
-                // Same order as in GetItems: variable with 0x1 first, then fixed with 0x2, each
-                // behind the curve lock.
-                foreach (KeyValuePair<Int32, List<AgamaItem>> item
-                    in new KeyValuePair<Int32, List<AgamaItem>>[] {
-                        new KeyValuePair<Int32, List<AgamaItem>>(0x1, switchedVariable),
-                        new KeyValuePair<Int32, List<AgamaItem>>(0x2, switchedFixed)
-                    }
-                    )
+                Dictionary<Int32, UInt16> unswitchedwrites = ModBusWritesForAgamaItems(unswitched);
+                List<ModbusAscii.ModBusWritePoll> unswitchedpolls = MBConnection.PollsForAny(unswitchedwrites);
+                for (Int32 i = 0; i < unswitchedpolls.Count; i++)
                 {
-                    Int32 public_boolean_value = item.Key;
-                    List<AgamaItem> curveItems = item.Value;
+                    MBConnection.TryWritePoll(unswitchedpolls[i]);
+                    sofar += unswitchedpolls[i].Size;
+                    callback(sofar, mbCount);
+                }
 
-                    Dictionary<string, List<AgamaItem>> itemgroups = this.GroupByStatus(curveItems);
-                    this.SelectCurve(Helper.SwitchSettingToCurveSel(public_boolean_value));
-                    foreach (KeyValuePair<string, List<AgamaItem>> thing in itemgroups)
+                //Write the Switched Items
+                if (switchedVariable.Count > 0 || switchedFixed.Count > 0)
+                {
+                    this.SetCurveLock(true);
+                    try
                     {
-                        string statusReg = thing.Key;
-                        List<AgamaItem> stuffInGroup = thing.Value;
-
-                        // Writes only after the status confirms the selected curve, so the data
-                        // goes to that curve.
-                        this.WaitForCurveStatusMatch(statusReg, (UInt16)public_boolean_value);
-                        Dictionary<Int32, UInt16> someCurveData =
-                            this.ModBusWritesForAgamaItems(stuffInGroup);
-                        List<ModbusAscii.ModBusWritePoll> some_polls = MBConnection.PollsForAny(someCurveData);
-                        for (Int32 i = 0; i < some_polls.Count; i++)
+                        // Same order as in GetItems: variable with 0x1 first, then fixed with 0x2, each
+                        // behind the curve lock.
+                        foreach (KeyValuePair<Int32, List<AgamaItem>> item
+                            in new KeyValuePair<Int32, List<AgamaItem>>[] {
+                                new KeyValuePair<Int32, List<AgamaItem>>(0x1, switchedVariable),
+                                new KeyValuePair<Int32, List<AgamaItem>>(0x2, switchedFixed)
+                            }
+                            )
                         {
-                            MBConnection.TryWritePoll(some_polls[i]);
-                            sofar += some_polls[i].Size;
-                            callback(sofar, mbCount);
+                            Int32 public_boolean_value = item.Key;
+                            List<AgamaItem> curveItems = item.Value;
+
+                            Dictionary<string, List<AgamaItem>> itemgroups = this.GroupByStatus(curveItems);
+                            this.SelectCurve(Helper.SwitchSettingToCurveSel(public_boolean_value));
+                            foreach (KeyValuePair<string, List<AgamaItem>> thing in itemgroups)
+                            {
+                                string statusReg = thing.Key;
+                                List<AgamaItem> stuffInGroup = thing.Value;
+
+                                // Writes only after the status confirms the selected curve, so the data
+                                // goes to that curve.
+                                this.WaitForCurveStatusMatch(statusReg, (UInt16)public_boolean_value);
+                                Dictionary<Int32, UInt16> someCurveData =
+                                    this.ModBusWritesForAgamaItems(stuffInGroup);
+                                List<ModbusAscii.ModBusWritePoll> some_polls = MBConnection.PollsForAny(someCurveData);
+                                for (Int32 i = 0; i < some_polls.Count; i++)
+                                {
+                                    MBConnection.TryWritePoll(some_polls[i]);
+                                    sofar += some_polls[i].Size;
+                                    callback(sofar, mbCount);
+                                }
+                            }
                         }
                     }
+                    finally
+                    {
+                        this.SetCurveLock(false);
+                    }
                 }
-                this.SetCurveLock(false);
-            }
 
-            // Polls the RAM dirty flag once a second for up to 20 tries, about 20 s, so the
-            // controller can commit the values before writes are disabled. If the flag is still
-            // set, execution goes on without an error.
-            Int32 er = 0;
-            while (ReadAgamaRAMDirtyStatus() && (er < 20))
-            {
-                er++;
-                System.Threading.Thread.Sleep(1000);
+                // Polls the RAM dirty flag once a second for up to 20 tries, about 20 s, so the
+                // controller can commit the values before writes are disabled. If the flag is still
+                // set, execution goes on without an error.
+                Int32 er = 0;
+                while (ReadAgamaRAMDirtyStatus() && (er < 20))
+                {
+                    er++;
+                    System.Threading.Thread.Sleep(1000);
+                }
             }
-            this.SetUsbWriteLock(false);
+            finally
+            {
+                this.SetUsbWriteLock(false);
+            }
 
         }
 

@@ -177,7 +177,8 @@ namespace NorriZo {
         // The space after each comma is removed again by the trim in ReadCsv.
         s += string.Join(", ", lineStrings) + "\n";
       }
-      FileIO.WriteToTextFile(filename, s);
+      // WriteToTextFile returns 0 when the file could not be written.
+      if (FileIO.WriteToTextFile(filename, s) == 0) throw new IOException("The file could not be written");
     }
 
     /// <summary>Write a parameter configuration to a file.</summary>

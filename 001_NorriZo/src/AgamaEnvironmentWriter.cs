@@ -178,11 +178,11 @@ namespace NorriZo {
             unWriteableItems.Add(item.GetDescriptionDisplayString());
           }
           // The default choice is 1, which is check again. Choice 2 (skip) leaves the loop writing
-          // only writableItems.
+          // only writableItems. A dialog closed without a choice (-1) cancels, as choice 0 does.
           movedItem = InteractionRequired("Insufficient security level",
           "The security level on the FlexFit is not high enough to write the following items.  They will not be written successfully.\n" +
           string.Join("\n", unWriteableItems.ToArray()), new string[] {"&Cancel write attempt", "Check security level &again", "&Skip these items"}, 1);
-          if (movedItem == 0) {
+          if (movedItem <= 0) {
             return false;
           }
         }
@@ -201,7 +201,7 @@ namespace NorriZo {
       // the unit would have after the write.
       var violatedRules = new List<string>(RulesEngine.CheckRules(backup.GetAllItems()));
       if (violatedRules.Count > 0) {
-        if (InteractionRequired("Write violates rules", "The write you are attempting to perform will violate some rules on the FlexFit.  If you proceed, the FlexFit will not be able to leave Standby.  Write anyway?\n\n" + string.Join("\n", violatedRules.ToArray()), new string[] {"&Yes", "&No"}, 0) == 1) {
+        if (InteractionRequired("Write violates rules", "The write you are attempting to perform will violate some rules on the FlexFit.  If you proceed, the FlexFit will not be able to leave Standby.  Write anyway?\n\n" + string.Join("\n", violatedRules.ToArray()), new string[] {"&Yes", "&No"}, 0) != 0) {
           return false;
         }
       }

@@ -190,7 +190,7 @@ namespace NorriZo
             {
                 // Items a conversion created or handled are left out of the plain copy and the
                 // missing lists, so they are not overwritten or reported twice.
-                sharedItems = Helper.ListDifference<string>(sharedItems, createdItemNames);
+                sharedItems = Helper.ListDifference<string>(sharedItems, convertedItemNames);
                 missingNewItems = Helper.ListDifference<string>(missingNewItems, convertedItemNames);
                 missingOldItems = Helper.ListDifference<string>(missingOldItems, convertedItemNames);
             }
@@ -219,8 +219,9 @@ namespace NorriZo
                 }
                 catch (Exception)
                 {
-                    // On a failed set the new item keeps its default value.
-                    conversionErrorItemNames.Add(sOldItemName);
+                    // On a failed set the new item keeps its default value. It is reported by
+                    // its new name, which the messages below look up in the new environment.
+                    conversionErrorItemNames.Add(newitem.Name);
                 }
             }
 

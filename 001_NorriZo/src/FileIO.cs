@@ -18,10 +18,10 @@ namespace NorriZo
 
 			try
 			{
-				// An exception between open and Close skips Close, leaving the file handle open.
-				StreamWriter fileout = new StreamWriter(sFile);
-				fileout.WriteLine(sText);
-				fileout.Close();
+				using (StreamWriter fileout = new StreamWriter(sFile))
+				{
+					fileout.WriteLine(sText);
+				}
 				FileInfo finfo = new FileInfo(sFile);
 				iRet = (int)finfo.Length;
 			}
@@ -39,9 +39,10 @@ namespace NorriZo
 			string sRet = "";
 			try
 			{
-				StreamReader filein = new StreamReader(sFile);
-				sRet = filein.ReadToEnd();
-				filein.Close();
+				using (StreamReader filein = new StreamReader(sFile))
+				{
+					sRet = filein.ReadToEnd();
+				}
 			}
 			catch (Exception)
 			{

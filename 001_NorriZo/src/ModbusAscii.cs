@@ -635,9 +635,8 @@ namespace NorriZo {
 			if(yModbusRespBuf[0] > 0x80) {
 				throw new ModBusException(yModbusRespBuf[1]);
 			}
-			// In the echo, bytes 3-4 hold the quantity and byte 4 is its low byte, so this
-			// compares only the low 8 bits of the count.
-			byte countFromDev = yModbusRespBuf[4];
+			// In the echo, bytes 3-4 hold the quantity, high byte first.
+			int countFromDev = (yModbusRespBuf[3] << 8) | yModbusRespBuf[4];
 			if(countFromDev != count) {
 				throw new System.IO.IOException("Server set fewer than the requested number of coils");
 			}

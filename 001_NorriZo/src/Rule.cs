@@ -109,8 +109,11 @@ namespace NorriZo {
 				literalStack.Push(nextExpr);
 			}
 
-			// Leftover operands beyond the top one are silently dropped. An empty stack throws
+			// Leftover operands mean an operator is missing. An empty stack throws
 			// InvalidOperationException, not ArgumentException.
+			if(literalStack.Count > 1) {
+				throw new ArgumentException(string.Format("Rule has more operands than its operators take: {0}", rule));
+			}
 			return literalStack.Pop();
 		}
 
@@ -264,8 +267,8 @@ namespace NorriZo {
 			return this.Info.Func(this.Left.Eval(env), this.Right.Eval(env));
 		}
 		public override void PrettyPrintInternal(AgamaItemSource env, int priority, StringBuilder sb) {
-			// Parentheses are added only when this operator binds looser than its parent. Equal
-			// priority prints none, so "a b c - -" prints a - b - c, losing right grouping.
+			// Parentheses are added only when this operator binds looser than its parent. The right
+			// operand is printed one priority higher, so "a b c - -" prints a - (b - c).
 			bool needsParen = this.Info.Priority < priority;
 
 			if(needsParen) {
@@ -274,7 +277,7 @@ namespace NorriZo {
 
 			this.Left.PrettyPrintInternal(env, this.Info.Priority, sb);
 			sb.Append(" " + this.Info.Symbol + " ");
-			this.Right.PrettyPrintInternal(env, this.Info.Priority, sb);
+			this.Right.PrettyPrintInternal(env, this.Info.Priority + 1, sb);
 
 			if(needsParen) {
 				sb.Append(')');

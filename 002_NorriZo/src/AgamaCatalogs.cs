@@ -175,7 +175,8 @@ namespace NorriZo {
 
         // drill down into the user editor for inputcount arrays:
         if ((gv.CurrentCell.ColumnIndex == gv.Columns["Value"].Index) && (gv.CurrentCell is DataGridViewLinkCell))
-          new ItemEditForm(itemSourceForGrid, item).ShowDialog();
+          using (ItemEditForm itemEditForm = new ItemEditForm(itemSourceForGrid, item))
+            itemEditForm.ShowDialog();
       }
       if (e.ColumnIndex == gv.Columns["Value"].Index)
         {

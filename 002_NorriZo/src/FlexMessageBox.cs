@@ -17,19 +17,19 @@ namespace NorriZo
         }
 
         /// <summary>
-        /// Shows the dialog and returns the index of the clicked button. Escape returns -1, because
-        /// no cancel index is passed.
+        /// Shows the dialog and returns the index of the clicked button. Escape and the close box
+        /// return -1, because no cancel index is passed.
         /// </summary>
         public static int Show(string caption, string text, string[] buttons, int defaultButton)
         {
-            FlexMessageBoxForm form = new FlexMessageBoxForm(null, text, caption, buttons, defaultButton, -1, -1);
-            return form.RunDialog();
+            using (FlexMessageBoxForm form = new FlexMessageBoxForm(null, text, caption, buttons, defaultButton, -1, -1))
+                return form.RunDialog();
         }
 
         public static int Show(Form owner, string caption, string text, string[] buttons, int defaultButton)
         {
-            FlexMessageBoxForm form= new FlexMessageBoxForm(owner, text, caption, buttons, defaultButton, -1, -1);
-            return form.RunDialog();
+            using (FlexMessageBoxForm form= new FlexMessageBoxForm(owner, text, caption, buttons, defaultButton, -1, -1))
+                return form.RunDialog();
         }
 
         class FlexMessageBoxForm : Form
@@ -80,6 +80,8 @@ namespace NorriZo
                 default_button = defaultButton;
                 accept_button = acceptButton;
                 cancel_button = cancelButton;
+                // Closing the dialog without a button answers as Escape does.
+                result = cancelButton;
                 Text = caption;
 
                 this.ControlBox = true;
@@ -269,6 +271,9 @@ namespace NorriZo
                             b.Click += OkClick;
 
                         Controls.Add(b);
+                        // The default button has the focus, so Enter or Space presses it.
+                        if (i == default_button)
+                            ActiveControl = b;
                     }
                     buttons_placed = true;
                 }

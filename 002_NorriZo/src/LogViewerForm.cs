@@ -86,59 +86,64 @@ namespace NorriZo
             // it. Walking from the last element therefore goes oldest first.
             Array.Sort(events, new TimestampComparer());
             Array.Sort(lockouts, new TimestampComparer());
-            while (first_event >= 0)
+            // The two loops take turns in time order: a snapshot older than the next event can match
+            // no later event, so it gets a row of its own before that event and the newer snapshots
+            // still pair up.
+            while (first_event >= 0 || first_lockout >= 0)
             {
-                EventRecord evt = events[first_event];
-                LockoutSnapshot lockout = null;
-                if (first_lockout >= 0)
+                while (first_event >= 0 && (first_lockout < 0 || lockouts[first_lockout].Timestamp >= events[first_event].Timestamp))
                 {
-                    lockout = lockouts[first_lockout];
-                }
-                var row = new DataGridViewRow();
-                row.Cells.Add(new DataGridViewTextBoxCell { Value = TimestampString(evt.Timestamp) });
-                row.Cells.Add(new DataGridViewTextBoxCell { Value = evt.Type.Description });
-                row.Cells.Add(new DataGridViewTextBoxCell { Value = evt.Message });
-                if (evt.Type == evt.ItemDef.GetEnum("EventHistoryType", "Lockout") && lockout != null)
-                {
-                    // Matching needs exact timestamp equality. A snapshot whose time matches no
-                    // lockout event is left for the loop below.
-                    if (evt.Timestamp == lockout.Timestamp)
+                    EventRecord evt = events[first_event];
+                    LockoutSnapshot lockout = null;
+                    if (first_lockout >= 0)
                     {
-                        row.Cells.Add(new DataGridViewButtonCell { Value = "..." });
-                        // Tag holds the snapshot's index in the sorted lockouts array, which
-                        // ShowSnapshotItems reads back.
-                        row.Tag = first_lockout;
-                        first_lockout--;
+                        lockout = lockouts[first_lockout];
                     }
+                    var row = new DataGridViewRow();
+                    row.Cells.Add(new DataGridViewTextBoxCell { Value = TimestampString(evt.Timestamp) });
+                    row.Cells.Add(new DataGridViewTextBoxCell { Value = evt.Type.Description });
+                    row.Cells.Add(new DataGridViewTextBoxCell { Value = evt.Message });
+                    if (evt.Type == evt.ItemDef.GetEnum("EventHistoryType", "Lockout") && lockout != null)
+                    {
+                        // Matching needs exact timestamp equality. A snapshot whose time matches no
+                        // lockout event is left for the loop below.
+                        if (evt.Timestamp == lockout.Timestamp)
+                        {
+                            row.Cells.Add(new DataGridViewButtonCell { Value = "..." });
+                            // Tag holds the snapshot's index in the sorted lockouts array, which
+                            // ShowSnapshotItems reads back.
+                            row.Tag = first_lockout;
+                            first_lockout--;
+                        }
+                    }
+                    else {
+                        row.Cells.Add(new DataGridViewTextBoxCell());
+                        row.Tag = null;
+                    }
+                    rows.Add(row);
+                    first_event--;
                 }
-                else {
-                    row.Cells.Add(new DataGridViewTextBoxCell());
-                    row.Tag = null;
-                }
-                rows.Add(row);
-                first_event--;
-            }
-            while (first_lockout >= 0)
-            {
-                var row = new DataGridViewRow();
-                LockoutSnapshot lockout = lockouts[first_lockout];
-                row.Cells.Add(new DataGridViewTextBoxCell { Value = TimestampString(lockout.Timestamp) });
-                row.Cells.Add(new DataGridViewTextBoxCell { Value = lockout.Environment.ItemDef.GetEnum("EventHistoryType", "Lockout").Description });
-                string msg = lockout.Message;
-                // Snapshot-only rows drop this prefix so their message reads like the matching
-                // event rows.
-                if (msg.StartsWith("LOCKOUT: "))
+                while (first_lockout >= 0 && (first_event < 0 || lockouts[first_lockout].Timestamp < events[first_event].Timestamp))
                 {
-                    msg = msg.Substring("LOCKOUT: ".Length);
+                    var row = new DataGridViewRow();
+                    LockoutSnapshot lockout = lockouts[first_lockout];
+                    row.Cells.Add(new DataGridViewTextBoxCell { Value = TimestampString(lockout.Timestamp) });
+                    row.Cells.Add(new DataGridViewTextBoxCell { Value = lockout.Environment.ItemDef.GetEnum("EventHistoryType", "Lockout").Description });
+                    string msg = lockout.Message;
+                    // Snapshot-only rows drop this prefix so their message reads like the matching
+                    // event rows.
+                    if (msg.StartsWith("LOCKOUT: "))
+                    {
+                        msg = msg.Substring("LOCKOUT: ".Length);
+                    }
+                    row.Cells.Add(new DataGridViewTextBoxCell { Value = msg });
+                    row.Cells.Add(new DataGridViewButtonCell { Value = "..." });
+                    row.Tag = first_lockout;
+                    rows.Add(row);
+                    first_lockout--;
                 }
-                row.Cells.Add(new DataGridViewTextBoxCell { Value = msg });
-                row.Cells.Add(new DataGridViewButtonCell { Value = "..." });
-                row.Tag = first_lockout;
-                rows.Add(row);
-                first_lockout--;
             }
-            // Rows were added oldest first, so reversing puts the newest at the top. Snapshots
-            // added by the second loop end up above all event rows.
+            // Rows were added oldest first, so reversing puts the newest at the top.
             rows.Reverse();
             gv.Rows.AddRange(rows.ToArray());
         }
@@ -168,7 +173,16 @@ namespace NorriZo
             // when called from user, it is prompted by the save button.
             if (saveFileDialog1.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                AgamaCsv.WriteLogCsv(saveFileDialog1.FileName, lockouts, events);
+                try
+                {
+                    AgamaCsv.WriteLogCsv(saveFileDialog1.FileName, lockouts, events);
+                }
+                catch (IOException ex)
+                {
+                    MessageBox.Show(this,
+                        String.Format("Couldn't save {0}: {1}", Path.GetFileName(saveFileDialog1.FileName), ex.Message),
+                        "File Save Error");
+                }
             }
         }
 
@@ -180,8 +194,8 @@ namespace NorriZo
                 // Rows without a snapshot carry a null Tag and open nothing.
                 if (index != null)
                 {
-                    LockoutSnapshotForm lockoutForm = new LockoutSnapshotForm(lockouts[(int)index]);
-                    lockoutForm.ShowDialog();
+                    using (LockoutSnapshotForm lockoutForm = new LockoutSnapshotForm(lockouts[(int)index]))
+                        lockoutForm.ShowDialog();
                 }
             }
         }

@@ -168,6 +168,7 @@ namespace NorriZo
         /// </summary>
         private int PrintPageNumber = 0;
         private int PrintGroupNumber = 0;
+        private int PrintGroupRow = 0;
         private int PrintCurveNumber = 0;
         private PrintSectionEnum PrintSection = PrintSectionEnum.eStart;
         private float PrintCursor = 0.0f;
@@ -332,8 +333,12 @@ namespace NorriZo
                 // The template is loaded untitled, so Save asks for a new path instead of writing
                 // back into the templates folder. It is opened strictly, so a template with
                 // unknown or missing items is refused.
-                FileName = null;
-                File = OpenAndCheckFile(fileName, false);
+                var file = OpenAndCheckFile(fileName, false);
+                if (file != null)
+                {
+                    File = file;
+                    FileName = null;
+                }
             }
         }
 
@@ -490,9 +495,9 @@ namespace NorriZo
 			    if (ConfirmFileClose() &&
                     selVersionForm.ShowDialogIfNeeded() == DialogResult.OK)
 				{
-                    FileName = null;
 				    File = (AgamaItemDef.GetItemDef(selVersionForm.SelectedVersion))
                         .NewDefaultPersistentEnvironment();
+                    FileName = null;
                 }
 			}
 
@@ -666,7 +671,8 @@ namespace NorriZo
 			    if (ConfirmFileClose())
 			    {
 			        var openedFile = QueryFileSelection(true);
-			        if (openedFile != null)
+			        // A file that failed to open leaves the current one open and stays off the list.
+			        if (openedFile != null && openedFile.File != null)
 			        {
 			            File = openedFile.File;
 			            FileName = openedFile.FilePath;
@@ -689,7 +695,18 @@ namespace NorriZo
 				        ToolStripMenuItemSaveAs_Click(sender, e);
 				        return;
 				    }
-					AgamaCsv.WriteParameterCsv(FileName, (AgamaItemEnvironment)File);
+					try
+					{
+						AgamaCsv.WriteParameterCsv(FileName, (AgamaItemEnvironment)File);
+					}
+					catch (IOException ex)
+					{
+						MessageBox.Show(
+							String.Format("Couldn't save {0}: {1}", Path.GetFileName(FileName), ex.Message),
+							"File Save Error",
+							MessageBoxButtons.OK);
+						return;
+					}
                     // Dirty is cleared only after the write returns. If WriteParameterCsv throws,
                     // the changes stay marked as unsaved.
                     File.Dirty = false;
@@ -769,6 +786,11 @@ namespace NorriZo
 			            File = readAgamaForm.Environment;
 			            FileName = null;
 			            toolStripStatusLabelStatus.Text = "";
+			        }
+			        else if (File != null && !File.Local)
+			        {
+			            // The online connection was closed above, so it is opened again.
+			            ToolStripMenuItemEditAgamaOnline_Click(sender, e);
 			        }
 			    }
 			}
@@ -1238,6 +1260,7 @@ namespace NorriZo
             {
                 GroupsPrintData = AgamaCatalogs.GetGroupsPrintData(File);
                 PrintGroupNumber = 0;
+                PrintGroupRow = 0;
                 PrintCurveNumber = 0;
 
                 PrintCurveAdaptor = new CurveAdaptor(File);
@@ -1372,11 +1395,13 @@ namespace NorriZo
                     // A group is printed only if it fits whole: 1.5 header heights plus (rows +
                     // 0.5) lines. For example, with 6 rows, a 16 px line and an 18 px header it
                     // needs 27 + 104 = 131 px below the cursor; otherwise it moves to the next
-                    // page.
+                    // page. On a fresh page a group is started anyway, and one longer than the
+                    // page goes on, under its header again, on the pages after.
                     while (PrintGroupNumber < GroupsPrintData.Count &&
-                           e.MarginBounds.Bottom > (PrintCursor +
+                           (e.MarginBounds.Bottom > (PrintCursor +
                                                     PrintFont.GetHeight(g) * (0.5 + GroupsPrintData[PrintGroupNumber].Columns.Count) +
-                                                    1.5 * PrintHeaderFont.GetHeight(g)))
+                                                    1.5 * PrintHeaderFont.GetHeight(g)) ||
+                            PrintCursor == e.MarginBounds.Top))
                     {
                         // Print headers
                         String headerText = String.Join(" > ", GroupsPrintData[PrintGroupNumber].HeaderPath);
@@ -1390,8 +1415,11 @@ namespace NorriZo
                             e.MarginBounds.Right, PrintCursor);
                         PrintCursor += headerSize.Height / 4;
 
-                        foreach (List<String> dataRow in GroupsPrintData[PrintGroupNumber].Columns)
+                        for (; PrintGroupRow < GroupsPrintData[PrintGroupNumber].Columns.Count; PrintGroupRow++)
                         {
+                            if (PrintCursor + PrintFont.GetHeight(g) > e.MarginBounds.Bottom)
+                                break;
+                            List<String> dataRow = GroupsPrintData[PrintGroupNumber].Columns[PrintGroupRow];
                             // Data rows are indented to 1.5 times the left margin, measured from
                             // the page edge. A left margin of 100 puts the first column at 150.
                             float columnX = e.MarginBounds.Left * 1.5f;
@@ -1402,6 +1430,9 @@ namespace NorriZo
                             }
                             PrintCursor += PrintFont.GetHeight(g);
                         }
+                        if (PrintGroupRow < GroupsPrintData[PrintGroupNumber].Columns.Count)
+                            break;
+                        PrintGroupRow = 0;
                         PrintGroupNumber++;
                         PrintCursor += PrintFont.GetHeight(g) / 2;
                     }
@@ -1612,13 +1643,14 @@ namespace NorriZo
 
         private void OnMruFile(int number, String filename)
         {
+            if (!ConfirmFileClose())
+                return;
             OpenedFile openedFile = new OpenedFile();
             openedFile.File = OpenAndCheckFile(filename, true);
-            // An entry that fails to open is removed from the list. One that opens moves to the
-            // top. Either way the list is saved.
+            // An entry that fails to open is removed from the list, and the current file stays
+            // open. One that opens moves to the top. Either way the list is saved.
             if (openedFile.File == null)
             {
-                FileName = null;
                 mruMenu.RemoveFile(number);
             }
             else

@@ -67,9 +67,13 @@ namespace NorriZo.Tests {
         Assert.Contains(env.GetItem("pPurgeTime").GetDescriptionDisplayStringQuoted(), prompts[0]);
         Assert.Equal("0", conn.GetItem("pPurgeTime").GetStringValue(0));
 
+        answer = -1;  // the question closed without a choice
+        Assert.False(writer.WriteEnvironmentToAgama());
+        Assert.Equal("0", conn.GetItem("pPurgeTime").GetStringValue(0));
+
         answer = 0;
         Assert.True(writer.WriteEnvironmentToAgama());
-        Assert.Equal(2, prompts.Count);
+        Assert.Equal(3, prompts.Count);
         var back = ReadAll(conn, new List<int>());
         Assert.Empty(AgamaOp.CompareEnvironments(env, back));
         Assert.NotEqual(back.GetItem("ccAir_1_VariableSpeed").GetStringValues(), back.GetItem("ccAir_1_FixedSpeed").GetStringValues());

@@ -60,6 +60,8 @@ namespace NorriZo.Tests {
 
       File.WriteAllText(path, "no version tag\n");
       Assert.Throws<IOException>(() => AgamaCsv.ReadParameterCsv(path, out unknown, out missing));
+      // A file that cannot be written is reported, so Save keeps the edits marked unsaved.
+      Assert.Throws<IOException>(() => AgamaCsv.WriteParameterCsv(Path.Combine(dir, "missing", "a.fxf"), env));
     }
 
     [Fact]

@@ -19,7 +19,9 @@ namespace NorriZo.Tests {
     }
 
     static T Field<T>(object owner, string name) {
-      return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+      var type = owner.GetType();
+      while (type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic) == null) type = type.BaseType;
+      return (T)type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
     }
 
     static T ControlOf<T>(Control parent) where T : Control {
@@ -33,6 +35,69 @@ namespace NorriZo.Tests {
 
     static List<string> Column(DataGridView gv, string column) {
       return gv.Rows.Cast<DataGridViewRow>().Select(r => Convert.ToString(r.Cells[column].Value)).ToList();
+    }
+
+    static object Call(object owner, string method, params object[] args) {
+      return owner.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(owner, args);
+    }
+
+    static AgamaItemSource SourceOf(MainForm form) {
+      return (AgamaItemSource)typeof(MainForm).GetProperty("File", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+    }
+
+    static IEnumerable<Control> AllControls(Control parent) {
+      foreach (Control c in parent.Controls) {
+        yield return c;
+        foreach (var inner in AllControls(c)) yield return inner;
+      }
+    }
+
+    static Form OpenDialog() {
+      return Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal);
+    }
+
+    /// <summary>
+    /// Runs a step while a timer answers, in turn, the modal dialogs it opens. Each answer
+    /// returns true once its dialog was there and it answered it.
+    /// </summary>
+    static void WithDialogs(Action step, params Func<bool>[] answers) {
+      int next = 0;
+      using (var timer = new Timer { Interval = 100 }) {
+        timer.Tick += (sender, e) => { if (next < answers.Length && answers[next]()) next++; };
+        timer.Start();
+        step();
+      }
+      Assert.Equal(answers.Length, next);
+    }
+
+    static Func<bool> Click(string text) {
+      return () => {
+        var dialog = OpenDialog();
+        var button = dialog == null ? null : AllControls(dialog).OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == text);
+        if (button == null) return false;
+        button.PerformClick();
+        return true;
+      };
+    }
+
+    /// <summary>Types a path into Mono's file dialog and opens it.</summary>
+    static Func<bool> ChooseFile(FileDialog dialog, string path) {
+      return () => {
+        var form = (Form)typeof(CommonDialog).GetField("form", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
+        if (!form.Visible) return false;
+        Field<ComboBox>(dialog, "fileNameComboBox").Text = path;
+        Field<Button>(dialog, "openSaveButton").PerformClick();
+        return true;
+      };
+    }
+
+    static Func<bool> ChoosePort(string port) {
+      return () => {
+        var dialog = OpenDialog() as AgamaSelectForm;
+        if (dialog == null) return false;
+        ControlOf<ComboBox>(dialog).Text = port;
+        return Click("OK")();
+      };
     }
 
     [Fact]
@@ -110,6 +175,66 @@ namespace NorriZo.Tests {
     }
 
     [Fact]
+    public void OpeningAnotherFileKeepsTheOpenOneUnlessItOpens() {
+      var bad = Path.Combine(Path.GetTempPath(), "agama-bad-" + Guid.NewGuid().ToString("N") + ".fxf");
+      File.WriteAllText(bad, "not a parameter file\n");
+      using (var form = new MainForm(TemplatePath(1), false)) {
+        form.Show();
+        Application.DoEvents();
+        var grid = Field<DataGridView>(form, "ItemsGridView");
+        EditCell(grid, Column(grid, "Desc").IndexOf("Pre-purge time (s)"), "45");
+        var source = SourceOf(form);
+        // A recent file asks before it closes unsaved edits; No keeps them.
+        WithDialogs(() => Call(form, "OnMruFile", 1, TemplatePath(2)), Click("No"));
+        Assert.Same(source, SourceOf(form));
+        // A file that fails to open is reported and leaves the open one as it was.
+        WithDialogs(() => Call(form, "ToolStripMenuItemOpen_Click", null, EventArgs.Empty),
+          Click("Yes"), ChooseFile(Field<OpenFileDialog>(form, "openFileDialog1"), bad), Click("OK"));
+        Assert.Same(source, SourceOf(form));
+        Assert.Equal("FlexFit File: Gas Boiler.fxf", Field<ToolStripStatusLabel>(form, "toolStripStatusLabelCsv").Text);
+        var tree = Field<TreeView>(form, "treeViewGroups");
+        tree.SelectedNode = tree.Nodes[0].Nodes[0];
+        Assert.Contains("45", Column(grid, "Value"));
+        source.Dirty = false;
+        form.Close();
+      }
+      File.Delete(bad);
+    }
+
+    [Fact]
+    public void CancelledReadKeepsEditingOnline() {
+      using (var ctl = new Controller(1, 6))
+      using (var form = new MainForm(null, false)) {
+        form.Show();
+        Application.DoEvents();
+        WithDialogs(() => Call(form, "ToolStripMenuItemEditAgamaOnline_Click", null, EventArgs.Empty), ChoosePort(ctl.Port));
+        // Read Configuration closes the connection for its own; cancelled, editing goes on online.
+        WithDialogs(() => Call(form, "ToolStripMenuItemReadAgama_Click", null, EventArgs.Empty), Click("Cancel"), ChoosePort(ctl.Port));
+        var conn = (AgamaConnection)SourceOf(form);
+        Assert.Equal("0", conn.GetItem("pPurgeTime").GetStringValue(0));
+        form.Close();
+        conn.Close();
+      }
+    }
+
+    [Fact]
+    public void WriteQuestionsFocusTheDefaultAndCountACloseAsNoChoice() {
+      string focused = null;
+      int answer = 0;
+      WithDialogs(() => answer = FlexMessageBox.Show("Insufficient security level", "Not written:\nFGR delay",
+          new[] { "&Cancel write attempt", "Check security level &again", "&Skip these items" }, 1),
+        () => {
+          var dialog = OpenDialog();
+          if (dialog == null) return false;
+          focused = dialog.ActiveControl.Text;
+          dialog.Close();
+          return true;
+        });
+      Assert.Equal("Check security level &again", focused);
+      Assert.Equal(-1, answer);
+    }
+
+    [Fact]
     public void LogViewerPairsLockoutEventsWithSnapshots() {
       var def = AgamaItemDef.GetItemDef(1);
       Func<DateTime, string, LockoutSnapshot> snapshot = (time, msg) => {
@@ -120,14 +245,16 @@ namespace NorriZo.Tests {
       Func<DateTime, string, string, EventRecord> evt = (time, type, msg) =>
         new EventRecord { ItemDef = def, Timestamp = time, Message = msg, Type = def.GetEnum("EventHistoryType", type) };
       var t0 = new DateTime(2024, 3, 14, 8, 15, 0);
-      var snaps = new[] { snapshot(t0, "LOCKOUT: Flame failure"), snapshot(t0.AddDays(30), "LOCKOUT: Limit open") };
+      // The oldest snapshot has no event left in the log.
+      var snaps = new[] { snapshot(t0, "LOCKOUT: Flame failure"), snapshot(t0.AddDays(30), "LOCKOUT: Limit open"),
+                          snapshot(t0.AddDays(-40), "LOCKOUT: Ignition failure") };
       var events = new[] { evt(t0.AddMinutes(-17), "PowerOn", "Power on"), evt(t0, "Lockout", "Flame failure"), evt(t0.AddDays(3), "Alarm", "Stack hot") };
       using (var form = new LogViewerForm(snaps, events, "log.flg")) {
         form.Show();
         Application.DoEvents();
         var gv = ControlOf<DataGridView>(form);
-        Assert.Equal(new[] { "Limit open", "Stack hot", "Flame failure", "Power on" }, Column(gv, "Message"));
-        Assert.Equal(new object[] { 0, null, 1, null }, gv.Rows.Cast<DataGridViewRow>().Select(r => r.Tag));
+        Assert.Equal(new[] { "Limit open", "Stack hot", "Flame failure", "Power on", "Ignition failure" }, Column(gv, "Message"));
+        Assert.Equal(new object[] { 0, null, 1, null, 2 }, gv.Rows.Cast<DataGridViewRow>().Select(r => r.Tag));
         Assert.Equal("...", gv["Items", 2].Value);
         Assert.Equal("Log Viewer : log.flg", form.Text);
         form.Close();
@@ -174,16 +301,19 @@ namespace NorriZo.Tests {
       using (var bitmap = new Bitmap(850, 1100))
       using (var g = Graphics.FromImage(bitmap)) {
         var handler = typeof(MainForm).GetMethod("AgamaPrintDocument_PrintPage", BindingFlags.Instance | BindingFlags.NonPublic);
-        int pages = 0;
-        PrintPageEventArgs e;
-        do {
-          e = new PrintPageEventArgs(g, new Rectangle(100, 100, 650, 900), new Rectangle(0, 0, 850, 1100), null);
-          handler.Invoke(form, new object[] { null, e });
-          pages++;
-        } while (e.HasMorePages && pages < 50);
-        Assert.False(e.HasMorePages);
-        Assert.InRange(pages, 3, 49);
-        Assert.Equal(0, Field<int>(form, "PrintPageNumber"));
+        // The short page is shorter than the longest parameter group, which goes on over pages.
+        foreach (int height in new[] { 900, 250 }) {
+          int pages = 0;
+          PrintPageEventArgs e;
+          do {
+            e = new PrintPageEventArgs(g, new Rectangle(100, 100, 650, height), new Rectangle(0, 0, 850, height + 200), null);
+            handler.Invoke(form, new object[] { null, e });
+            pages++;
+          } while (e.HasMorePages && pages < 50);
+          Assert.False(e.HasMorePages);
+          Assert.InRange(pages, 3, 49);
+          Assert.Equal(0, Field<int>(form, "PrintPageNumber"));
+        }
       }
     }
 

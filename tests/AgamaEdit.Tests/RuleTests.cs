@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using NorriZo;
@@ -17,8 +18,9 @@ namespace NorriZo.Tests {
     }
 
     [Fact]
-    public void UnknownFunctionIsRefusedWhenParsed() {
+    public void MalformedRulesAreRefusedWhenParsed() {
       Assert.Throws<NoSuchFunctionException>(() => Rule.Parse("pPurgeTime sqrt()"));
+      Assert.Throws<ArgumentException>(() => Rule.Parse("pPurgeTime pTrimOffset"));
     }
 
     [Fact]
@@ -39,6 +41,8 @@ namespace NorriZo.Tests {
       Assert.Equal(-1, Rule.Parse("0 ~").Eval(env));
       Assert.Equal(1, Rule.Parse("eFuelTypeOil pFuel2Type ==").Eval(env));
       Assert.Equal(3, Rule.Parse("10 4 - 2 /").Eval(env));
+      Assert.Equal("10 - 4 - 2", Rule.Parse("10 4 - 2 -").PrettyPrint(env));
+      Assert.Equal("10 - (4 - 2)", Rule.Parse("10 4 2 - -").PrettyPrint(env));
       Assert.Equal("!(\"Ignition trials\" > 3)", Rule.Parse("pIgnitionTrials 3 > !").PrettyPrint(env));
       Assert.Equal("abs(\"Trim offset (%)\" - 1) <= \"Oil\"", Rule.Parse("pTrimOffset 1 - abs() eFuelTypeOil <=").PrettyPrint(env));
       Assert.Equal(new[] { "pTrimOffset", "pFGRDelay" }, Rule.Parse("pTrimOffset ! pFGRDelay abs() &&").GetReferencedItems().ToArray());
