@@ -20,17 +20,13 @@ namespace NorriZo.Tests {
 
     static T Field<T>(object owner, string name) {
       var type = owner.GetType();
-      while (type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic) == null) type = type.BaseType;
-      return (T)type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+      FieldInfo field;
+      while ((field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic)) == null) type = type.BaseType;
+      return (T)field.GetValue(owner);
     }
 
     static T ControlOf<T>(Control parent) where T : Control {
-      foreach (Control c in parent.Controls) {
-        if (c is T) return (T)c;
-        var inner = ControlOf<T>(c);
-        if (inner != null) return inner;
-      }
-      return null;
+      return AllControls(parent).OfType<T>().FirstOrDefault();
     }
 
     static List<string> Column(DataGridView gv, string column) {
@@ -83,8 +79,7 @@ namespace NorriZo.Tests {
     /// <summary>Types a path into Mono's file dialog and opens it.</summary>
     static Func<bool> ChooseFile(FileDialog dialog, string path) {
       return () => {
-        var form = (Form)typeof(CommonDialog).GetField("form", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
-        if (!form.Visible) return false;
+        if (!Field<Form>(dialog, "form").Visible) return false;
         Field<ComboBox>(dialog, "fileNameComboBox").Text = path;
         Field<Button>(dialog, "openSaveButton").PerformClick();
         return true;
@@ -165,7 +160,7 @@ namespace NorriZo.Tests {
         var grid = Field<DataGridView>(form, "ItemsGridView");
         int row = Column(grid, "Desc").IndexOf("Pre-purge time (s)");
         var click = new DataGridViewCellMouseEventArgs(2, row, 5, 5, new MouseEventArgs(MouseButtons.Right, 1, 0, 0, 0));
-        typeof(DataGridView).GetMethod("OnCellMouseClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid, new object[] { click });
+        Call(grid, "OnCellMouseClick", click);
         var menu = grid.Rows[row].ContextMenuStrip;
         Assert.True(menu.Visible);
         menu.Items[0].PerformClick();
