@@ -25,4 +25,4 @@ if [ ! -f "$EXE" ]; then
 fi
 
 echo "$PORT"
-exec socat pty,raw,echo=0,link="$PORT" EXEC:"mono $EXE $REPO/002_NorriZo/ItemDefs $VERSION $LEVEL $HISTORY"
+exec socat pty,raw,echo=0,link="$PORT" EXEC:"mono $EXE $REPO/AgamaEdit/ItemDefs $VERSION $LEVEL $HISTORY"
