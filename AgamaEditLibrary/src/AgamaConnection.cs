@@ -239,49 +239,49 @@ namespace NorriZo
                 this.SetCurveLock(true);
                 try
                 {
-                    // Key 0x1 is compared with the status register for the variable pass, and 0x2 for
-                    // the fixed pass. The same key is turned into the curve selection.
+                    // The switch setting of each pass is compared with the status register, and the
+                    // same key is turned into the curve selection.
                     foreach (KeyValuePair<Int32, List<AgamaItem>> item
                         in new KeyValuePair<Int32, List<AgamaItem>>[] {
-                            new KeyValuePair<Int32, List<AgamaItem>>(0x1, switchedVariable),
-                            new KeyValuePair<Int32, List<AgamaItem>>(0x2, switchedFixed)
+                            new KeyValuePair<Int32, List<AgamaItem>>((Int32)Common.eSwitchSetting.eSetToVariable, switchedVariable),
+                            new KeyValuePair<Int32, List<AgamaItem>>((Int32)Common.eSwitchSetting.eSetToFixed, switchedFixed)
                         }
                         )
                     {
-                        Int32 public_boolean_value = item.Key;
+                        Int32 curveSetting = item.Key;
                         List<AgamaItem> curveItems = item.Value;
 
                         // Group items by Curve status register
                         Dictionary<string, List<AgamaItem>> itemgroups = GroupByStatus(curveItems);
-                        Dictionary<int, UInt16> someMBResults = new Dictionary<int, UInt16>();
+                        Dictionary<int, UInt16> curveMBResults = new Dictionary<int, UInt16>();
 
                         //Do the switching
-                        SelectCurve(Helper.SwitchSettingToCurveSel(public_boolean_value));
+                        SelectCurve(Helper.SwitchSettingToCurveSel(curveSetting));
                         // Each group shares one status register, so the curve is confirmed once per
                         // group and not once per item.
-                        foreach (KeyValuePair<string, List<AgamaItem>> thing in itemgroups)
+                        foreach (KeyValuePair<string, List<AgamaItem>> statusGroup in itemgroups)
                         {
-                            string statusRegisterName = thing.Key;
-                            List<AgamaItem> thisGroup = thing.Value;
+                            string statusRegisterName = statusGroup.Key;
+                            List<AgamaItem> thisGroup = statusGroup.Value;
 
                             // Registers are read only after the status register shows the selected
                             // curve, so the values come from the intended curve.
-                            this.WaitForCurveStatusMatch(statusRegisterName, (UInt16)public_boolean_value);
+                            this.WaitForCurveStatusMatch(statusRegisterName, (UInt16)curveSetting);
                             List<Int32> switchedAddrs = GetAllModBusAddrs(thisGroup);
                             foreach (KeyValuePair<Int32, UInt16> pair in MBConnection.PollReadAny(switchedAddrs))
                             {
-                                someMBResults[pair.Key] = pair.Value;
+                                curveMBResults[pair.Key] = pair.Value;
                                 callback(sofar++, mbCount);
                             }
 
                             // A second check after the reads makes the values fail if the curve
                             // changed while they were being read.
-                            this.WaitForCurveStatusMatch(statusRegisterName, (UInt16)public_boolean_value); //Check the curve didn't change whilst we're reading
+                            this.WaitForCurveStatusMatch(statusRegisterName, (UInt16)curveSetting); //Check the curve didn't change whilst we're reading
                         }
 
                         foreach (AgamaItem i in curveItems)
                         {
-                            AgamaItemValueFromModBus(i, someMBResults);
+                            AgamaItemValueFromModBus(i, curveMBResults);
                             yield return i;
                         }
                     }
@@ -442,35 +442,35 @@ namespace NorriZo
                     this.SetCurveLock(true);
                     try
                     {
-                        // Same order as in GetItems: variable with 0x1 first, then fixed with 0x2, each
-                        // behind the curve lock.
+                        // Same order as in GetItems: variable first, then fixed, each behind the curve
+                        // lock.
                         foreach (KeyValuePair<Int32, List<AgamaItem>> item
                             in new KeyValuePair<Int32, List<AgamaItem>>[] {
-                                new KeyValuePair<Int32, List<AgamaItem>>(0x1, switchedVariable),
-                                new KeyValuePair<Int32, List<AgamaItem>>(0x2, switchedFixed)
+                                new KeyValuePair<Int32, List<AgamaItem>>((Int32)Common.eSwitchSetting.eSetToVariable, switchedVariable),
+                                new KeyValuePair<Int32, List<AgamaItem>>((Int32)Common.eSwitchSetting.eSetToFixed, switchedFixed)
                             }
                             )
                         {
-                            Int32 public_boolean_value = item.Key;
+                            Int32 curveSetting = item.Key;
                             List<AgamaItem> curveItems = item.Value;
 
                             Dictionary<string, List<AgamaItem>> itemgroups = this.GroupByStatus(curveItems);
-                            this.SelectCurve(Helper.SwitchSettingToCurveSel(public_boolean_value));
-                            foreach (KeyValuePair<string, List<AgamaItem>> thing in itemgroups)
+                            this.SelectCurve(Helper.SwitchSettingToCurveSel(curveSetting));
+                            foreach (KeyValuePair<string, List<AgamaItem>> statusGroup in itemgroups)
                             {
-                                string statusReg = thing.Key;
-                                List<AgamaItem> stuffInGroup = thing.Value;
+                                string statusReg = statusGroup.Key;
+                                List<AgamaItem> thisGroup = statusGroup.Value;
 
                                 // Writes only after the status confirms the selected curve, so the data
                                 // goes to that curve.
-                                this.WaitForCurveStatusMatch(statusReg, (UInt16)public_boolean_value);
-                                Dictionary<Int32, UInt16> someCurveData =
-                                    this.ModBusWritesForAgamaItems(stuffInGroup);
-                                List<ModbusAscii.ModBusWritePoll> some_polls = MBConnection.PollsForAny(someCurveData);
-                                for (Int32 i = 0; i < some_polls.Count; i++)
+                                this.WaitForCurveStatusMatch(statusReg, (UInt16)curveSetting);
+                                Dictionary<Int32, UInt16> groupWrites =
+                                    this.ModBusWritesForAgamaItems(thisGroup);
+                                List<ModbusAscii.ModBusWritePoll> groupPolls = MBConnection.PollsForAny(groupWrites);
+                                for (Int32 i = 0; i < groupPolls.Count; i++)
                                 {
-                                    MBConnection.TryWritePoll(some_polls[i]);
-                                    sofar += some_polls[i].Size;
+                                    MBConnection.TryWritePoll(groupPolls[i]);
+                                    sofar += groupPolls[i].Size;
                                     callback(sofar, mbCount);
                                 }
                             }
@@ -485,10 +485,10 @@ namespace NorriZo
                 // Polls the RAM dirty flag once a second for up to 20 tries, about 20 s, so the
                 // controller can commit the values before writes are disabled. If the flag is still
                 // set, execution goes on without an error.
-                Int32 er = 0;
-                while (ReadAgamaRAMDirtyStatus() && (er < 20))
+                Int32 tries = 0;
+                while (ReadAgamaRAMDirtyStatus() && (tries < 20))
                 {
-                    er++;
+                    tries++;
                     System.Threading.Thread.Sleep(1000);
                 }
             }
@@ -655,27 +655,27 @@ namespace NorriZo
 
         public int GetLockoutSnapshotDescriptorSize()
         {
-            return GetSlaveFileSize(slaveLcdId, 0, 0);
+            return GetSlaveFileSize(slaveLcdId, lcdColLOSnapDesc, 0);
         }
 
         public byte[] GetLockoutSnapshotDescriptor(int size, int sbsize, ProgressReportCallbackWithoutTotal callback)
         {
-            return GetSlaveFile(slaveLcdId, 0, 0, size, sbsize, callback);
+            return GetSlaveFile(slaveLcdId, lcdColLOSnapDesc, 0, size, sbsize, callback);
         }
 
         public int GetLockoutSnapshotBOOL8DescriptorSize()
         {
-            return GetSlaveFileSize(slaveLcdId, 1, 0);
+            return GetSlaveFileSize(slaveLcdId, lcdColLOSnap8Desc, 0);
         }
 
         public byte[] GetLockoutSnapshotBOOL8Descriptor(int size, int sbsize, ProgressReportCallbackWithoutTotal callback)
         {
-            return GetSlaveFile(slaveLcdId, 1, 0, size, sbsize, callback);
+            return GetSlaveFile(slaveLcdId, lcdColLOSnap8Desc, 0, size, sbsize, callback);
         }
 
         public int GetLockoutSnapshotCount()
         {
-            return GetSlaveFileCollectionCount(slaveLcdId, 2);
+            return GetSlaveFileCollectionCount(slaveLcdId, lcdColLOSnap);
         }
 
         private int GetSlaveFileCollectionCount(int slave, int collection)
@@ -779,9 +779,9 @@ namespace NorriZo
             long elapsedMS;
             do
             {
-                UInt16[] regs = MBConnection.TryReadGeneralReference(standardRefType, sfrStatusFile, 0, 1);
-                ready = (regs[0] & 0x01) != 0;
-                transferFailed = ((regs[0] & 2) != 0);
+                UInt16[] regs = MBConnection.TryReadGeneralReference(standardRefType, sfrStatusFile, slavstatAddr, 1);
+                ready = (regs[0] & slavstatReady) != 0;
+                transferFailed = ((regs[0] & slavstatTransFailed) != 0);
                 elapsedMS = sw.ElapsedMilliseconds;
             } while (!ready && !transferFailed && elapsedMS < 2000);
             // A failure is checked before the timeout, so a failed transfer is reported even when
@@ -810,43 +810,43 @@ namespace NorriZo
 
         public int GetLockoutSnapshotMessageSize(int i)
         {
-            return GetSlaveFileSize(slaveLcdId, 3, i);
+            return GetSlaveFileSize(slaveLcdId, lcdColLOSnapMsg, i);
         }
 
         public string GetLockoutSnapshotMessage(int i, int size, int sbsize, ProgressReportCallbackWithoutTotal callback)
         {
-            byte[] arr = GetSlaveFile(slaveLcdId, 3, i, size, sbsize, callback);
+            byte[] arr = GetSlaveFile(slaveLcdId, lcdColLOSnapMsg, i, size, sbsize, callback);
             // Decodes with the machine's ANSI code page.
             return System.Text.Encoding.Default.GetString(arr);
         }
 
         public byte[] GetLockoutSnapshot(int i, int size, int sbsize, ProgressReportCallbackWithoutTotal callback)
         {
-            return GetSlaveFile(slaveLcdId, 2, i, size, sbsize, callback);
+            return GetSlaveFile(slaveLcdId, lcdColLOSnap, i, size, sbsize, callback);
         }
 
         public int GetEventRecordCount()
         {
-            return GetSlaveFileCollectionCount(slaveLcdId, 4);
+            return GetSlaveFileCollectionCount(slaveLcdId, lcdColEvents);
         }
 
         public int GetEventRecordSize(int i)
         {
-            return GetSlaveFileSize(slaveLcdId, 4, i);
+            return GetSlaveFileSize(slaveLcdId, lcdColEvents, i);
         }
 
         public byte[] GetEventRecord(int i, int size, int sbsize, ProgressReportCallbackWithoutTotal callback)
         {
-            return GetSlaveFile(slaveLcdId, 4, i, size, sbsize, callback);
+            return GetSlaveFile(slaveLcdId, lcdColEvents, i, size, sbsize, callback);
         }
 
         public int GetEventMessageSize(int i)
         {
-            return GetSlaveFileSize(slaveLcdId, 5, i);
+            return GetSlaveFileSize(slaveLcdId, lcdColEventsMsg, i);
         }
         public string GetEventMessage(int i, int size, int sbsize, ProgressReportCallbackWithoutTotal callback)
         {
-            byte[] arr = GetSlaveFile(slaveLcdId, 5, i, size, sbsize, callback);
+            byte[] arr = GetSlaveFile(slaveLcdId, lcdColEventsMsg, i, size, sbsize, callback);
             return System.Text.Encoding.Default.GetString(arr);
         }
 

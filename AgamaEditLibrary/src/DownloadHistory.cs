@@ -83,17 +83,17 @@ namespace NorriZo
                     descCallback(soFar + offset);
             };
 
-            byte[] mbmap = conn.GetModBusMap(mbmapsize, newcb);
+            byte[] mbmapBytes = conn.GetModBusMap(mbmapsize, newcb);
             offset += mbmapsize;
-            byte[] lodesc = conn.GetLockoutSnapshotDescriptor(lodescsize, sbsize, newcb);
+            byte[] lodescBytes = conn.GetLockoutSnapshotDescriptor(lodescsize, sbsize, newcb);
             offset += lodescsize;
-            byte[] lo8desc = conn.GetLockoutSnapshotBOOL8Descriptor(lo8descsize, sbsize, newcb);
+            byte[] lo8descBytes = conn.GetLockoutSnapshotBOOL8Descriptor(lo8descsize, sbsize, newcb);
 
             // Parsing waits until all three blocks have downloaded, so a failed transfer leaves
             // the earlier parsed state untouched.
-            this.mbmap = new ModBusMap(mbmap);
-            LockoutElement[] loelem = ParseLockoutSnapshotDescriptor(lodesc);
-            this.lo8desc = ParseLockoutSnapshotBOOL8Descriptor(lo8desc);
+            this.mbmap = new ModBusMap(mbmapBytes);
+            LockoutElement[] loelem = ParseLockoutSnapshotDescriptor(lodescBytes);
+            this.lo8desc = ParseLockoutSnapshotBOOL8Descriptor(lo8descBytes);
             itemTmpls = LockoutSnapshotElementItems(this.mbmap, loelem);
             int elemsSize = LockoutSnapshotElementDataSize(itemTmpls);
             // Snapshot size is the 9-byte header, plus each element's byte width, plus one byte
@@ -117,10 +117,6 @@ namespace NorriZo
             eventsTotalSize = evcount * (evsize + estimatedMessageSize);
         }
 
-        /// <summary>
-        /// The year, month and day offset constants are defined here but GetLockoutSnapshots
-        /// indexes bytes 4 to 6 directly. The two must stay equal.
-        /// </summary>
         const int lockoutSnapshotYearOffset = 4;
         const int lockoutSnapshotMonthOffset = 5;
         const int lockoutSnapshotDayOffset = 6;
@@ -136,14 +132,14 @@ namespace NorriZo
         /// </summary>
         public LockoutSnapshot[] GetLockoutSnapshots(ProgressReportCallbackWithoutTotal dataCallback)
         {
-            var los = new List<LockoutSnapshot>();
+            var snapshots = new List<LockoutSnapshot>();
             int offset = 0;
             for (int i = 0; i < loCnt; i++)
             {
                 // These lists are created per snapshot, so each snapshot's environment and
                 // DisplayOrder hold only its own items.
-                List<AgamaItem> itms = new List<AgamaItem>();
-                List<string> lkSumOrder = new List<string>();
+                List<AgamaItem> snapshotItems = new List<AgamaItem>();
+                List<string> displayOrder = new List<string>();
 
                 ProgressReportCallbackWithoutTotal newcb = delegate(int soFar)
                 {
@@ -164,9 +160,9 @@ namespace NorriZo
                 offset += estimatedMessageSize;
 
                 // The year is stored as an offset from 2000, so a byte of 23 gives 2023.
-                int year = 2000 + loData[4];
-                int month = loData[5];
-                int day = loData[6];
+                int year = 2000 + loData[lockoutSnapshotYearOffset];
+                int month = loData[lockoutSnapshotMonthOffset];
+                int day = loData[lockoutSnapshotDayOffset];
                 int hour = loData[lockoutSnapshotHourOffset];
                 int min = loData[lockoutSnapshotMinuteOffset];
                 DateTime timestamp;
@@ -189,14 +185,14 @@ namespace NorriZo
                     {
                         raw |= loData[ptr] << (8 * k);
                     }
-                    var u = conn.ItemDef.GetNewItem(it.Name);
+                    var snapshotItem = conn.ItemDef.GetNewItem(it.Name);
 
                     // Only 16 bits are kept, so elements wider than two bytes lose their upper
                     // bytes.
-                    u.SetWordArray(new ushort[] { (ushort)raw });
+                    snapshotItem.SetWordArray(new ushort[] { (ushort)raw });
 
-                    itms.Add(u);
-                    lkSumOrder.Add(u.Name);
+                    snapshotItems.Add(snapshotItem);
+                    displayOrder.Add(snapshotItem.Name);
                 }
 
                 // Each BOOL8 byte packs up to eight flags. Only bits set in the descriptor mask
@@ -209,45 +205,45 @@ namespace NorriZo
                         int msk = (1 << b);
                         if ((elem.Mask & msk) != 0)
                         {
-                            int rv = ((val & msk) == 0 ? 0 : 1);
+                            int bitValue = ((val & msk) == 0 ? 0 : 1);
                             // The index flag is always true here, so the lookup uses the map entry
                             // that has extra registers.
                             int addr = mbmap.GetAddress(elem.ShadowedID, elem.Kind, true) + b;
                             var ai = FindItemByModBusAddress(addr);
-                            var u = conn.ItemDef.GetNewItem(ai.Name);
+                            var snapshotItem = conn.ItemDef.GetNewItem(ai.Name);
 
-                            u.SetWordArray(new ushort[] { (ushort)rv });
+                            snapshotItem.SetWordArray(new ushort[] { (ushort)bitValue });
 
-                            itms.Add(u);
-                            lkSumOrder.Add(u.Name);
+                            snapshotItems.Add(snapshotItem);
+                            displayOrder.Add(snapshotItem.Name);
                         }
                     }
                 }
 
-                AgamaItemEnvironment codeinst = new AgamaItemEnvironment(conn.ItemDef);
-                codeinst.PutItems(itms, AgamaOp.NullProgressCallback);
+                AgamaItemEnvironment snapshotEnv = new AgamaItemEnvironment(conn.ItemDef);
+                snapshotEnv.PutItems(snapshotItems, AgamaOp.NullProgressCallback);
 
                 // Dependencies are added after the snapshot items, and PutItem may replace
                 // same-named entries with the clone.
                 foreach (AgamaItem it in elemDeps)
                 {
-                    codeinst.PutItem((AgamaItem)it.Clone());
+                    snapshotEnv.PutItem((AgamaItem)it.Clone());
                 }
 
-                LockoutSnapshot l = new LockoutSnapshot();
-                l.Timestamp = timestamp;
-                l.Message = message;
-                l.DisplayOrder = lkSumOrder.ToArray();
-                l.Environment = codeinst;
+                LockoutSnapshot snapshot = new LockoutSnapshot();
+                snapshot.Timestamp = timestamp;
+                snapshot.Message = message;
+                snapshot.DisplayOrder = displayOrder.ToArray();
+                snapshot.Environment = snapshotEnv;
 
-                los.Add(l);
+                snapshots.Add(snapshot);
             }
 
             // Progress ends exactly at the total, whatever the true message sizes added up to.
             if (dataCallback != null)
                 dataCallback(lockoutsTotalSize);
 
-            return los.ToArray();
+            return snapshots.ToArray();
         }
 
         const int eventRecordTypeOffset = 0;
@@ -263,7 +259,7 @@ namespace NorriZo
 
         public EventRecord[] GetEventRecords(ProgressReportCallbackWithoutTotal dataCallback)
         {
-            var ers = new List<EventRecord>();
+            var records = new List<EventRecord>();
             int offset = 0;
             // A single callback covers all records, and its offset is read when it fires. The
             // offset must therefore be advanced only after each transfer.
@@ -297,22 +293,21 @@ namespace NorriZo
                     timestamp = new DateTime(2000, 1, 1);
                 }
 
-                EventRecord elem = new EventRecord();
-                elem.Timestamp = timestamp;
-                elem.Message = message;
-                elem.ItemDef = conn.ItemDef;
+                EventRecord eventRecord = new EventRecord();
+                eventRecord.Timestamp = timestamp;
+                eventRecord.Message = message;
+                eventRecord.ItemDef = conn.ItemDef;
                 // The type byte is turned into a value of the "EventHistoryType" enum group of the
                 // current item definition.
-                AgamaEnum etype = conn.ItemDef.GetEnumGroup("EventHistoryType").GetEnum(type);
-                elem.Type = etype;
+                eventRecord.Type = conn.ItemDef.GetEnumGroup("EventHistoryType").GetEnum(type);
 
-                ers.Add(elem);
+                records.Add(eventRecord);
             }
 
             if (dataCallback != null)
                 dataCallback(eventsTotalSize);
 
-            return ers.ToArray();
+            return records.ToArray();
         }
 
         /// <summary>
@@ -338,16 +333,15 @@ namespace NorriZo
                 e.ID = losdescfile[ofs + 0];
                 e.ShadowedID = losdescfile[ofs + 1];
                 int packed = losdescfile[ofs + 2];
-                e.Kind = (int)(packed & 3);
+                e.Kind = packed & 3;
                 e.NeedIndex = (((packed >> 2) & 1) == 1);
                 // The index comes from bits 7 to 3. Packed 0x2D gives kind 1, NeedIndex true and
                 // index 5.
-                e.Index = (int)(packed >> 3);
+                e.Index = packed >> 3;
                 l.Add(e);
             }
 
-            LockoutElement[] ret = l.ToArray();
-            return ret;
+            return l.ToArray();
         }
 
         /// <summary>
@@ -363,12 +357,11 @@ namespace NorriZo
                 e.ID = los8descfile[ofs + 0];
                 e.ShadowedID = los8descfile[ofs + 1];
                 e.Mask = los8descfile[ofs + 2];
-                e.Kind = (int)(los8descfile[ofs + 3]);
+                e.Kind = los8descfile[ofs + 3];
                 l.Add(e);
             }
 
-            LockoutElementBOOL8[] ret = l.ToArray();
-            return ret;
+            return l.ToArray();
         }
 
         /// <summary>
@@ -413,8 +406,7 @@ namespace NorriZo
         /// </summary>
         AgamaItem FindItemByModBusAddress(int mbaddr)
         {
-            var itemlist = conn.ItemDef.GetAllItems();
-            foreach (AgamaItem item in itemlist)
+            foreach (AgamaItem item in conn.ItemDef.GetAllItems())
             {
                 if (item.MBAddress == mbaddr)
                     return item;
@@ -519,8 +511,7 @@ namespace NorriZo
                 // Throws KeyNotFoundException when the descriptor names an entry that is absent
                 // from the map.
                 Entry e = map[key];
-                int reg = e.Reg;
-                return reg;
+                return e.Reg;
             }
         }
     }

@@ -38,7 +38,7 @@ namespace NorriZo
             return ((byte) (~iSum + 1));
         }
 
-        public static byte[] ByteToAcsiiHex(byte yByte)
+        public static byte[] ByteToAsciiHex(byte yByte)
         {
             byte[] Ret = new byte[2];
             byte yL = (byte) (yByte & 0xF);

@@ -18,7 +18,7 @@ namespace NorriZo {
 		// MODBUS Function Codes
 		private const byte _FuncReadCoils     = 1;
 		private const byte _FuncReadRegs      = 3;
-		private const byte _FuncReadCoil      = 5;
+		private const byte _FuncWriteCoil     = 5;
 		private const byte _FuncWriteReg      = 6;
 		private const byte _FuncWriteCoils    = 15;
 		private const byte _FuncWriteRegs     = 16;
@@ -101,13 +101,13 @@ namespace NorriZo {
 				// ASCII has a LRC in the end that's not provided in the input buffer.
 				byte[] yAsciiReqBuf = CalcAndAppendLRC(yAsciiReqBufTmp);
 
-				// Now the buffer is formatted correctly, but we have to convert from binary to ACSII. Binary implementation would end up here.
+				// Now the buffer is formatted correctly, but we have to convert from binary to ASCII. Binary implementation would end up here.
 				yAscii = new byte[yAsciiReqBuf.Length * 2 + 3];
 				// idx starts at 0 and is pre-incremented, so hex characters begin at index 1 and
 				// index 0 stays free for ':'.
 				int idx = 0;
 				foreach(byte b in yAsciiReqBuf) {
-					byte[] yDouble = Helper.ByteToAcsiiHex(b);
+					byte[] yDouble = Helper.ByteToAsciiHex(b);
 					yAscii[++idx] = yDouble[0];
 					yAscii[++idx] = yDouble[1];
 				}
@@ -359,9 +359,9 @@ namespace NorriZo {
 			polls.AddRange(this.BuildReadPollList(coils, 16));
 
 			foreach(ModBusPoll poll in polls) {
-				foreach(KeyValuePair<int, ushort> retSing in this.TryReadPoll(poll)) {
-					if(addrLookup.ContainsKey(retSing.Key)) {
-						yield return retSing;
+				foreach(KeyValuePair<int, ushort> result in this.TryReadPoll(poll)) {
+					if(addrLookup.ContainsKey(result.Key)) {
+						yield return result;
 					}
 				}
 			}
@@ -548,9 +548,8 @@ namespace NorriZo {
 
 			// Format binary buffers
 			List<byte> lModbusReqBuf = new List<byte>();
-			// The single-coil write uses function code 5, under the name _FuncReadCoil. ON is sent
-			// as FF 00 and OFF as 00 00.
-			lModbusReqBuf.Add(_FuncReadCoil);
+			// The single-coil write sends ON as FF 00 and OFF as 00 00.
+			lModbusReqBuf.Add(_FuncWriteCoil);
 			lModbusReqBuf.AddRange(Helper.CvtUInt16ToByte2((ushort)addr));
 			if(coil) {
 				lModbusReqBuf.AddRange(new byte[]{ 0xff, 0x00 });
@@ -740,7 +739,7 @@ namespace NorriZo {
 			List<byte> lModbusReqBuf = new List<byte>();
 			lModbusReqBuf.Add(_FuncWriteReg);
 			lModbusReqBuf.AddRange(Helper.CvtUInt16ToByte2((ushort)addr));
-			lModbusReqBuf.AddRange(Helper.CvtUInt16ToByte2((ushort)reg));
+			lModbusReqBuf.AddRange(Helper.CvtUInt16ToByte2(reg));
 			yModbusReqBuf = lModbusReqBuf.ToArray();
 
 			// Convert binary buffers into ASCII
