@@ -52,9 +52,6 @@ namespace NorriZo {
             // dropped. Trailing whitespace that was escaped stays.
             subStrings[i] = UnquoteString(subStrings[i].Trim(new Common().whiteSpace));
           }
-          var item = subStrings[0];
-          var vals = new string[subStrings.Length - 1];
-          Array.ConstrainedCopy(subStrings, 1, vals, 0, vals.Length);
           var line = new List<string>(subStrings);
           lines.Add(line);
         }
@@ -283,14 +280,13 @@ namespace NorriZo {
         
           // Parse an event
           var timestamp = lineStart;
-          EventRecord r = new EventRecord();
-          r.ItemDef = itemDef;
-          r.Timestamp = DateTime.Parse(timestamp);
+          EventRecord eventRecord = new EventRecord();
+          eventRecord.ItemDef = itemDef;
+          eventRecord.Timestamp = DateTime.Parse(timestamp);
           // An event type name that is not in the group gives a null Type without an error.
-          AgamaEnum eventType = itemDef.GetEnumGroup("EventHistoryType").GetEnum(lineStrings[0]);
-          r.Type = eventType;
-          r.Message = lineStrings[1];
-          events.Add(r);
+          eventRecord.Type = itemDef.GetEnumGroup("EventHistoryType").GetEnum(lineStrings[0]);
+          eventRecord.Message = lineStrings[1];
+          events.Add(eventRecord);
 
         }
 
@@ -309,7 +305,7 @@ namespace NorriZo {
     public static void WriteLogCsv (string filename, LockoutSnapshot[] lockouts, EventRecord[] events) {
 
       // Magic
-      var magic = string.Format("##AgamaLogFile:");
+      var magic = "##AgamaLogFile:";
       var md = new List<KeyValuePair<string, string>>();
       var lines = new List<List<string>>();
 

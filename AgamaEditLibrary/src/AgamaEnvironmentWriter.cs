@@ -39,12 +39,12 @@ namespace NorriZo {
       
       // find the servo function names
       var servoFunctionNames = new Dictionary<string, bool>();
-      var servoFunctionEnums = (AgamaItemUINT8)env.GetItem("pServoFunction");
-      AgamaEnumGroup enums = env.ItemDef.GetEnumGroup(servoFunctionEnums.EnumGroupName);
-      for (var i=0; i<servoFunctionEnums.ValueCount; i++) {
+      var servoFunctionItem = (AgamaItemUINT8)env.GetItem("pServoFunction");
+      AgamaEnumGroup enums = env.ItemDef.GetEnumGroup(servoFunctionItem.EnumGroupName);
+      for (var i=0; i<servoFunctionItem.ValueCount; i++) {
         // Each raw value is used as an ordinal into the enum group. A value outside the group
         // throws.
-        servoFunctionNames[enums.GetEnum((int) servoFunctionEnums.GetRawValue(i)).Name] = true;
+        servoFunctionNames[enums.GetEnum((int) servoFunctionItem.GetRawValue(i)).Name] = true;
       }
 
       foreach (var funcName in servoEnabledVarMap.Keys) {
@@ -96,8 +96,8 @@ namespace NorriZo {
 				// CheckRules can evaluate the merged set later.
 				if (item.Persistent) {
 					itemNames[item.Name] = true;
-					foreach (var parseItem in item.Rule.GetReferencedItems()) {
-						itemNames[parseItem] = true;
+					foreach (var referencedName in item.Rule.GetReferencedItems()) {
+						itemNames[referencedName] = true;
 					}
 				}
 			}
@@ -130,7 +130,7 @@ namespace NorriZo {
 
 			var unwritableItems = new List<AgamaItem>();
 			var writableItems = new List<AgamaItem>();
-			int movedItem;
+			int securityChoice;
 
 			// Repeats while the user picks "Check security level again" (1). The level is read
 			// fresh each pass, so raising it on the unit lets more items through.
@@ -138,8 +138,8 @@ namespace NorriZo {
         // recalculate writable / unwritable items
         writableItems.Clear();
         unwritableItems.Clear();
-        movedItem = 0;
-        var movedSwitched = false;
+        securityChoice = 0;
+        var hasSwitchedItem = false;
 
         var unwritableNames = new Dictionary<string, bool>();
 
@@ -150,12 +150,12 @@ namespace NorriZo {
             unwritableItems.Add(item);
             unwritableNames[item.Name] = true;
           } else if (item.Switched) {
-            movedSwitched = true;
+            hasSwitchedItem = true;
           }
         }
 
         // Additional checks for curve lock
-        if (movedSwitched && securityLevel < CurveLockItem.SecurityLevel) {
+        if (hasSwitchedItem && securityLevel < CurveLockItem.SecurityLevel) {
           foreach (AgamaItem item in toWrite) {
             if (item.Switched && !unwritableNames.ContainsKey(item.Name)) {
               unwritableItems.Add(item);
@@ -173,21 +173,21 @@ namespace NorriZo {
 
         // If some items are not writeable, ask the user what to do about it
         if (unwritableItems.Count > 0) {
-          var unWriteableItems = new List<string>();
+          var unwritableDescriptions = new List<string>();
           foreach (AgamaItem item in unwritableItems) {
-            unWriteableItems.Add(item.GetDescriptionDisplayString());
+            unwritableDescriptions.Add(item.GetDescriptionDisplayString());
           }
           // The default choice is 1, which is check again. Choice 2 (skip) leaves the loop writing
           // only writableItems. A dialog closed without a choice (-1) cancels, as choice 0 does.
-          movedItem = InteractionRequired("Insufficient security level",
+          securityChoice = InteractionRequired("Insufficient security level",
           "The security level on the FlexFit is not high enough to write the following items.  They will not be written successfully.\n" +
-          string.Join("\n", unWriteableItems.ToArray()), new string[] {"&Cancel write attempt", "Check security level &again", "&Skip these items"}, 1);
-          if (movedItem <= 0) {
+          string.Join("\n", unwritableDescriptions.ToArray()), new string[] {"&Cancel write attempt", "Check security level &again", "&Skip these items"}, 1);
+          if (securityChoice <= 0) {
             return false;
           }
         }
 
-      } while (movedItem == 1);
+      } while (securityChoice == 1);
 
 
       // Apply the new items and rule overrides to the current FlexFit data

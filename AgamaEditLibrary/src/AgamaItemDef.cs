@@ -244,8 +244,7 @@ namespace NorriZo
             // Items are persistent unless the attribute is "false" in any letter case.
             if (ItemNav.GetAttribute("persistent", "").ToLower() == "false")
                 bPersistent = false;
-            string status = "";
-            status = ItemNav.GetAttribute("status", "");
+            string status = ItemNav.GetAttribute("status", "");
             string sDescription = "";
             int iMBAddress = -1;
             int iSwitchSetting = 0;
@@ -387,8 +386,7 @@ namespace NorriZo
             {
                 if (CurvesNav.NodeType == System.Xml.XPath.XPathNodeType.Element)
                 {
-                    string strXmlLocalName = CurvesNav.LocalName;
-                    if (strXmlLocalName == "Curve")
+                    if (CurvesNav.LocalName == "Curve")
                     {
                         string curveName = CurvesNav.SelectSingleNode("./text()").Value.Trim(m_common.whiteSpace);
                         curves.Add(curveName);
@@ -431,8 +429,7 @@ namespace NorriZo
             GroupsNav.MoveToFirstChild();
             do
             {
-                string strXmlLocalName = GroupsNav.LocalName;
-                if (strXmlLocalName == "Group")
+                if (GroupsNav.LocalName == "Group")
                 {
                     ProcessGroup(GroupsNav.Clone(), "");
                 }
@@ -549,10 +546,10 @@ namespace NorriZo
                         }
                         else if (InfoNav.LocalName == "IndexOffset")
                         {
-                            string intOffset = InfoNav.SelectSingleNode("./text()").Value.Trim(m_common.whiteSpace);
+                            string sOffset = InfoNav.SelectSingleNode("./text()").Value.Trim(m_common.whiteSpace);
                             // Only one offset is kept per item; a later group's value overwrites
                             // an earlier one.
-                            item.IndexOffset = Convert.ToInt32(intOffset);
+                            item.IndexOffset = Convert.ToInt32(sOffset);
                         }
                         else if (InfoNav.LocalName == "NoWrite")
                         {
@@ -649,8 +646,7 @@ namespace NorriZo
         /// </summary>
         private Dictionary<string, List<string>> MakeItemCatalog()
         {
-            Dictionary<string, List<string>> itemCatalog = null;
-            itemCatalog = new Dictionary<string, List<string>>();
+            Dictionary<string, List<string>> itemCatalog = new Dictionary<string, List<string>>();
             foreach (string s in GetItemNames())
             {
                 AgamaItem item = GetItem(s);

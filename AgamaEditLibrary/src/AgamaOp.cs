@@ -47,20 +47,20 @@ namespace NorriZo
             // to read switched items.
             AgamaItem minSecurityLevelItem = env.ItemDef.GetItemByKey("CurveLockName");
 
-            bool itemUnderflow = false;
+            bool hasSwitchedItem = false;
             foreach (AgamaItem i in env.ItemDef.GetItems(names, NullProgressCallback))
             {
                 // Switched items may only be read when the security level reaches that of the "CurveLockName" item.
                 if (i.Switched)
                 {
-                    itemUnderflow = true;
+                    hasSwitchedItem = true;
                     break;
                 }
             }
 
             // Reads go ahead when no switched item is requested or the connection's level is at
             // least that minimum; otherwise nothing is read.
-            if (itemUnderflow == false || (int)conn.SecurityLevel >= minSecurityLevelItem.SecurityLevel)
+            if (hasSwitchedItem == false || (int)conn.SecurityLevel >= minSecurityLevelItem.SecurityLevel)
             {
                 env.PutItems(conn.GetItems(names, callback), NullProgressCallback);
             }
@@ -83,7 +83,7 @@ namespace NorriZo
             public List<KeyValuePair<string, string>> RenameItems = new List<KeyValuePair<string,string>>();
         }
 
-        private delegate ConversionResult ConversionFunction(AgamaItemEnvironment olden, AgamaItemEnvironment newenv, Dictionary<string, string> renameMap);
+        private delegate ConversionResult ConversionFunction(AgamaItemEnvironment oldenv, AgamaItemEnvironment newenv, Dictionary<string, string> renameMap);
         
         private static List<string> ItemNames(List<AgamaItem> items)
         {
@@ -103,8 +103,7 @@ namespace NorriZo
 
         private static Dictionary<string, ConversionFunction> BuildConversionFunctionDictionary()
         {
-            Dictionary<string, ConversionFunction> map = new Dictionary<string, ConversionFunction>();
-            return map;
+            return new Dictionary<string, ConversionFunction>();
         }
 
         /// <summary>
@@ -312,13 +311,10 @@ namespace NorriZo
 
         public static string GetSerialNumber(AgamaItemSource source)
         {
-            uint intSN = 0;
-            
-            intSN = ((AgamaItemUINT32)source.GetItem("pSerialNumber")).GetRawValue(0);
+            uint intSN = ((AgamaItemUINT32)source.GetItem("pSerialNumber")).GetRawValue(0);
 
             // Shown as eight upper-case hex digits, e.g. 0x1A2B into "00001A2B".
-            string strOutput = string.Format("{0:X8}", intSN);
-            return strOutput;
+            return string.Format("{0:X8}", intSN);
         }
 
         public static void SetSerialNumber(AgamaItemSource source, string sn)
@@ -364,7 +360,7 @@ namespace NorriZo
 
         /// <summary>
         /// Produces eight hex digits: month, BCD day, BCD two-digit year, then minutes since
-        /// midnight split into a hundreds digit and BCD remainder. 14:35 gives 875 minutes, so hour
+        /// midnight split into a hundreds digit and BCD remainder. 14:35 gives 875 minutes, so hundreds
         /// 8 and min 0x75.
         /// </summary>
         public static string SerialNumberForDate(System.DateTime date, int version)
@@ -375,11 +371,10 @@ namespace NorriZo
             int year = bcd(date.Year - 2000);
 
             int min = date.Hour * 60 + date.Minute;
-            int hour = min / 100;
+            int minHundreds = min / 100;
             min = bcd(min % 100);
 
-            string sn = string.Format("{0:X1}{1:X2}{2:X2}{3:X1}{4:X2}",date.Month, day, year, hour, min);
-            return sn;
+            return string.Format("{0:X1}{1:X2}{2:X2}{3:X1}{4:X2}",date.Month, day, year, minHundreds, min);
         }
 
         #endregion

@@ -137,8 +137,7 @@ namespace NorriZo
         public bool CurveHasProperty(string curveName, string property, int swPos, int fuel)
         {
             var name = GetSpecialCurvePropertyName(curveName, property, swPos, fuel);
-            var retv = File.ItemDef.HasItem(name);
-            return retv;
+            return File.ItemDef.HasItem(name);
         }
     }
 }

@@ -55,7 +55,7 @@ namespace NorriZo {
 	/// </remarks>
 	/// <example>
 	///
-	/// IAgamaThing environment = ...;
+	/// AgamaItemSource environment = ...;
 	/// 
 	/// Rule myRule = Rule.Parse("y 5 < z ! | x 5 &lt;&lt; 3800 ?");
 	///
@@ -78,27 +78,26 @@ namespace NorriZo {
 			}
 
 			string[] tokens = rule.Split(new string[]{" ", "\t", "\r", "\n"}, StringSplitOptions.RemoveEmptyEntries);
-			Stack<Rule> literalStack = new Stack<Rule>();
+			Stack<Rule> operandStack = new Stack<Rule>();
 
 			foreach(string token in tokens) {
-				TokenType tt = ClassifyToken(token);
 				Rule nextExpr;
-				switch(tt) {
+				switch(ClassifyToken(token)) {
 					// Int16.Parse throws OverflowException for values outside -32768..32767.
 					case TokenType.Integer: nextExpr = new IntegerExpression(Int16.Parse(token)); break;
 					case TokenType.Enum: nextExpr = new EnumExpression(token); break;
 					// A function takes exactly one argument, the top of the stack.
-					case TokenType.Func: nextExpr = new FunctionExpression(token, literalStack.Pop()); break;
+					case TokenType.Func: nextExpr = new FunctionExpression(token, operandStack.Pop()); break;
 					case TokenType.Item: nextExpr = new ItemExpression(token); break;
 					case TokenType.UnaryOp: {
-						Rule op = literalStack.Pop();
-						nextExpr = new UnaryExpression(token, op);
+						Rule operand = operandStack.Pop();
+						nextExpr = new UnaryExpression(token, operand);
 					}
 					break;
 					case TokenType.BinaryOp: {
 						// Operands pop in reverse, so "a b -" means a - b.
-						Rule op2 = literalStack.Pop();
-						Rule op1 = literalStack.Pop();
+						Rule op2 = operandStack.Pop();
+						Rule op1 = operandStack.Pop();
 						nextExpr = new BinaryExpression(token, op1, op2);
 					}
 					break;
@@ -106,15 +105,15 @@ namespace NorriZo {
 						// Unreachable as written, because ClassifyToken falls back to Item.
 						throw new ArgumentException(string.Format("Unrecognized token: {0}", token));
 				}
-				literalStack.Push(nextExpr);
+				operandStack.Push(nextExpr);
 			}
 
 			// Leftover operands mean an operator is missing. An empty stack throws
 			// InvalidOperationException, not ArgumentException.
-			if(literalStack.Count > 1) {
+			if(operandStack.Count > 1) {
 				throw new ArgumentException(string.Format("Rule has more operands than its operators take: {0}", rule));
 			}
-			return literalStack.Pop();
+			return operandStack.Pop();
 		}
 
 
