@@ -14,7 +14,7 @@ namespace NorriZo {
     /// One entry per printed value, each holding three strings in order: document number,
     /// description, value display string.
     /// </summary>
-    public List<List<string>> Columns;
+    public List<List<string>> Rows;
   }
 
   //-----------------------------------------------------------------
@@ -70,7 +70,7 @@ namespace NorriZo {
         if (!itemsSeen.ContainsKey(itemName))
           {
           itemsSeen[itemName] = true;
-          AgamaItem item = ((AgamaItemSet)def).GetItem(itemName);
+          AgamaItem item = def.GetItem(itemName);
           List<string> docNum = item.DocNum;
           string description = item.Description.ToLower();
           string[] searchTexts = searchText.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
@@ -215,7 +215,7 @@ namespace NorriZo {
       AgamaItemSource itemSource = (AgamaItemSource)gv.Tag;
       ItemTag it1 = (ItemTag)gv.Rows[e.RowIndex1].Tag;
       ItemTag it2 = (ItemTag)gv.Rows[e.RowIndex2].Tag;
-      List<AgamaItem> pair = new List<AgamaItem>(((AgamaItemSet)itemSource.ItemDef).GetItems(new List<string>(new string[] { it1.ItemName, it2.ItemName }), AgamaOp.NullProgressCallback));
+      List<AgamaItem> pair = new List<AgamaItem>(itemSource.ItemDef.GetItems(new List<string>(new string[] { it1.ItemName, it2.ItemName }), AgamaOp.NullProgressCallback));
       AgamaItem item1 = pair[0];
       AgamaItem item2 = pair[1];
       if (e.Column.Name == "DocNum")
@@ -299,7 +299,7 @@ namespace NorriZo {
         {
           AgamaItem item = itemMap[selectedItemTag.ItemName];
           gv.Rows.RemoveAt(i);
-          gv.Rows.Insert(i, ListViewItemForAgamaItem(item, true, selectedItemTag.Index));
+          gv.Rows.Insert(i, GridRowForAgamaItem(item, true, selectedItemTag.Index));
         }
       }
     }
@@ -319,7 +319,7 @@ namespace NorriZo {
       gv.BindingContext = new BindingContext();
       gv.Rows.Clear();
       gv.Columns.Clear();
-      // Column order must match the cell order built in ListViewItemForAgamaItem: Pos, DocNum
+      // Column order must match the cell order built in GridRowForAgamaItem: Pos, DocNum
       // (ReadWrite only), Desc, Value, Min and Max (ReadWrite only).
       gv.Columns.Add("Pos", "");
       if (writeMode == AgamaCatalogWriteMode.ReadWrite)
@@ -382,26 +382,26 @@ namespace NorriZo {
         }
       }
 
-    public static DataGridViewRow ListViewItemForAgamaItem(AgamaItem item, bool includeValue)
+    public static DataGridViewRow GridRowForAgamaItem(AgamaItem item, bool includeValue)
       {
-      return ListViewItemForAgamaItem(item, includeValue, AgamaCatalogWriteMode.ReadWrite);
+      return GridRowForAgamaItem(item, includeValue, AgamaCatalogWriteMode.ReadWrite);
       }
 
-    public static DataGridViewRow ListViewItemForAgamaItem(AgamaItem item, bool includeValue, AgamaCatalogWriteMode writeMode)
+    public static DataGridViewRow GridRowForAgamaItem(AgamaItem item, bool includeValue, AgamaCatalogWriteMode writeMode)
       {
-      return ListViewItemForAgamaItem(item, includeValue, -1, writeMode);
+      return GridRowForAgamaItem(item, includeValue, -1, writeMode);
       }
 
-    public static DataGridViewRow ListViewItemForAgamaItem(AgamaItem item, bool includeValue, int idx)
+    public static DataGridViewRow GridRowForAgamaItem(AgamaItem item, bool includeValue, int idx)
       {
-      return ListViewItemForAgamaItem(item, includeValue, idx, AgamaCatalogWriteMode.ReadWrite);
+      return GridRowForAgamaItem(item, includeValue, idx, AgamaCatalogWriteMode.ReadWrite);
       }
 
     // generates the row you see in any item editing grid for a supplied catalog item,
     // and optionally the current value string:
     // <param name="idx">The index we are looking at, or -1 for the base value</param>
     // <returns>constructed DataGridViewRow</returns>
-    public static DataGridViewRow ListViewItemForAgamaItem(AgamaItem item, bool includeValue, int idx, AgamaCatalogWriteMode writeMode)
+    public static DataGridViewRow GridRowForAgamaItem(AgamaItem item, bool includeValue, int idx, AgamaCatalogWriteMode writeMode)
       {
       string smin = "";
       string smax = "";
@@ -531,7 +531,7 @@ namespace NorriZo {
       {
         GroupPrintData d = new GroupPrintData();
         d.HeaderPath = groupPath;
-        d.Columns = new List<List<string>>();
+        d.Rows = new List<List<string>>();
         List<AgamaItem> groupItems = new List<AgamaItem>(env.GetItems(itemCatalog[groupName], AgamaOp.NullProgressCallback));
         // Items within a group are printed in PositionInGroup order.
         groupItems.Sort((i1, i2) => { 
@@ -541,16 +541,16 @@ namespace NorriZo {
         {
           for (int i = 0; i < item.ValueCount; i++)
           {
-            List<string> col = new List<string>();
+            List<string> row = new List<string>();
             if (item.ValueCount == item.DocNum.Count)
-              col.Add(item.DocNum[i].ToString());
+              row.Add(item.DocNum[i].ToString());
             else
-              col.Add(item.GetDocNumString());
+              row.Add(item.GetDocNumString());
             // Single-value items get no index suffix. An item with ValueCount 3 and IndexOffset 1
             // yields three entries suffixed 1, 2 and 3.
-            col.Add(item.GetDescriptionDisplayString() + (item.ValueCount == 1 ? "" : " " + (i + item.IndexOffset).ToString()));
-            col.Add(item.GetValueDisplayString(i));
-            d.Columns.Add(col);
+            row.Add(item.GetDescriptionDisplayString() + (item.ValueCount == 1 ? "" : " " + (i + item.IndexOffset).ToString()));
+            row.Add(item.GetValueDisplayString(i));
+            d.Rows.Add(row);
           }
         }
         printData.Add(d);
@@ -569,4 +569,4 @@ namespace NorriZo {
 
   } // class AgamaCatalogs
 
-} // namespace AgamaEdit
+} // namespace NorriZo

@@ -17,7 +17,7 @@ namespace NorriZo
             Text = item.GetDescriptionDisplayString();
             AgamaCatalogs.SetUpItemGrid(ItemGridView, source);
             for (int i = 0; i < item.ValueCount; i++)
-                ItemGridView.Rows.Add(AgamaCatalogs.ListViewItemForAgamaItem(item, true, i));
+                ItemGridView.Rows.Add(AgamaCatalogs.GridRowForAgamaItem(item, true, i));
         }
 
         private void InitializeComponent()

@@ -18,7 +18,7 @@ namespace NorriZo
                 snapshot.Timestamp.ToShortDateString(), snapshot.Timestamp.ToShortTimeString(), snapshot.Message);
             AgamaCatalogs.SetUpItemGrid(SnapshotGridView, snapshot.Environment, AgamaCatalogWriteMode.ReadOnly);
             foreach (AgamaItem item in snapshot.Environment.GetItems(snapshot.DisplayOrder, AgamaOp.NullProgressCallback))
-                SnapshotGridView.Rows.Add(AgamaCatalogs.ListViewItemForAgamaItem(item, true, AgamaCatalogWriteMode.ReadOnly));
+                SnapshotGridView.Rows.Add(AgamaCatalogs.GridRowForAgamaItem(item, true, AgamaCatalogWriteMode.ReadOnly));
         }
 
         private void InitializeComponent()

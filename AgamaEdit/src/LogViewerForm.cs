@@ -73,9 +73,9 @@ namespace NorriZo
             gv.Columns["Message"].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
             gv.Columns["Items"].AutoSizeMode = DataGridViewAutoSizeColumnMode.AllCells;
             // User sorting is off so the grid keeps the order built below.
-            foreach (object col in gv.Columns)
+            foreach (DataGridViewColumn col in gv.Columns)
             {
-                ((DataGridViewColumn)col).SortMode = DataGridViewColumnSortMode.NotSortable;
+                col.SortMode = DataGridViewColumnSortMode.NotSortable;
             }
             // Walk both sorted arrays from their last element, attaching each LockoutSnapshot
             // to the lockout event with the same timestamp, then add any remaining snapshots.

@@ -250,13 +250,12 @@ namespace NorriZo
 				
 				//
 				// set help file from startup path and executable name at runtime
-				string sLDDCHelp =string.Format("{0}\\{1}",Application.StartupPath, _sHelpFile);
-				helpProvider1.HelpNamespace =sLDDCHelp;
+				string sHelpPath =string.Format("{0}\\{1}",Application.StartupPath, _sHelpFile);
+				helpProvider1.HelpNamespace =sHelpPath;
 
 				//
 				//establish and show a page
-				string sKeyWord                            = new string('_',72);
-                sKeyWord            = "overview.html";
+				string sKeyWord                            = "overview.html";
 				helpProvider1.SetHelpNavigator(this, HelpNavigator.Topic);
 				helpProvider1.SetHelpKeyword(this, sKeyWord);
 				//
@@ -533,7 +532,7 @@ namespace NorriZo
                                 foreach (String name in differenceNames)
                                 {
                                     AgamaItem itemA = File.GetItem(name);
-                                    AgamaItem itemB = ((AgamaItemSet)envB).GetItem(name);
+                                    AgamaItem itemB = envB.GetItem(name);
 
                                     // The heading for each difference uses the second file's first
                                     // document number when it has one, otherwise only its
@@ -551,12 +550,12 @@ namespace NorriZo
                                     resultsLines.Add("");
                                 }
                                 //Show the results
-                                var iif = new InformationalForm
+                                var resultsForm = new InformationalForm
                                 {
                                     Text = "Comparison Results",
                                     InfoLines = resultsLines.ToArray()
                                 };
-                                iif.Show();
+                                resultsForm.Show();
                             }
                             else MessageBox.Show("The files you compared are identical", "Files are Identical");
                         }
@@ -581,7 +580,7 @@ namespace NorriZo
 				{
                     List<String> unknownGroupedItemNames;
                     List<String> unbuiltItemNames;
-                    //open a CSV file and capture its data lines in a new LDDC
+                    //open a CSV file and capture its data lines in a new environment
                     file = AgamaCsv.ReadParameterCsv(
                         filePath,
                         out unknownGroupedItemNames,
@@ -614,7 +613,7 @@ namespace NorriZo
                         {
                             // Descriptions for missing items are taken from the definition, looked
                             // up by item name.
-                            descrips.Add(((AgamaItemSet)file.ItemDef).GetItem(itemName).GetDescriptionDisplayString());
+                            descrips.Add(file.ItemDef.GetItem(itemName).GetDescriptionDisplayString());
                         }
                         MessageBox.Show(
                             String.Format("{0} did not contain the following items, which have been initialized to their default values:\n{1}",
@@ -865,20 +864,20 @@ namespace NorriZo
                 // For a local file, or a group with no sub-groups, the items come from File. For
                 // an online source with a non-leaf group they come from the definition, so the
                 // connection is queried only for leaf groups.
-                bool generateGridLines = File.Local || treeViewGroups.SelectedNode.Nodes.Count == 0;
-                if (generateGridLines)
+                bool includeValue = File.Local || treeViewGroups.SelectedNode.Nodes.Count == 0;
+                if (includeValue)
                 {
                     items = File.GetItems(itemNames, AgamaOp.NullProgressCallback);
                 }
                 else
                 {
-                    items = ((AgamaItemSet)File.ItemDef).GetItems(itemNames, AgamaOp.NullProgressCallback);
+                    items = File.ItemDef.GetItems(itemNames, AgamaOp.NullProgressCallback);
                 }
                 
 
                 foreach (AgamaItem item in items)
 			    {
-			        DataGridViewRow dataRow = AgamaCatalogs.ListViewItemForAgamaItem(item, generateGridLines);
+			        DataGridViewRow dataRow = AgamaCatalogs.GridRowForAgamaItem(item, includeValue);
 			        // Each row gets its own context menu, whose item carries the row in its Tag so
 			        // Jump to Group can find the item.
 			        ContextMenuStrip cmsItemContext = new ContextMenuStrip();
@@ -917,7 +916,7 @@ namespace NorriZo
 			private void EnablingPropStartup()
 			{
 				DisableTreeView();
-				//Enable view after upper collection opens an _file
+				//Enable view after upper collection opens a file
 				ItemsGridView.Enabled = false;
 				DisableItemSearch();
 				ToolStripMenuItemCommissioning.Enabled = false;
@@ -935,9 +934,9 @@ namespace NorriZo
 			
 		private void ToolStripMenuItemCheckRules_Click(object sender, EventArgs e)
 		{
-		    // The double cast requires a local file, which is why this command is disabled for
-		    // online sources.
-		    var invalidParameters = new List<string>(RulesEngine.CheckRules(((AgamaItemSet)(AgamaItemEnvironment)File).GetAllItems()));
+		    // The cast requires a local file, which is why this command is disabled for online
+		    // sources.
+		    var invalidParameters = new List<string>(RulesEngine.CheckRules(((AgamaItemEnvironment)File).GetAllItems()));
 			if (invalidParameters.Count > 0)
 			{
 				var infoForm = new InformationalForm
@@ -1133,14 +1132,14 @@ namespace NorriZo
         /// </summary>
         private List<CurvePrintData> GetCurvesPrintData(CurveAdaptor ca)
         {
-            var cd = new List<CurvePrintData>();
+            var curvesPrintData = new List<CurvePrintData>();
             for (int posIndex = 0; posIndex < ca.SwitchPositionNames.Length; posIndex++)
             {
-                for (int configIndex = 0; configIndex < ca.FuelNames.Length; configIndex++)
+                for (int fuelIndex = 0; fuelIndex < ca.FuelNames.Length; fuelIndex++)
                 {
                     CurvePrintData curveData = new CurvePrintData();
-                    curveData.Name = ca.FuelNames[configIndex] + " - " + ca.SwitchPositionNames[posIndex];
-                    int nPt = ca.GetGroupLengthItem(posIndex, configIndex).GetInt16Val(0);
+                    curveData.Name = ca.FuelNames[fuelIndex] + " - " + ca.SwitchPositionNames[posIndex];
+                    int nPt = ca.GetGroupLengthItem(posIndex, fuelIndex).GetInt16Val(0);
                     // off is the first curve-special row. It skips the point rows and the blank
                     // row after them, or is 0 when the curve has no points.
                     int off = nPt > 0 ? nPt+1 : 0;
@@ -1168,22 +1167,22 @@ namespace NorriZo
 
                     foreach (String curvName in ca.GetCurveNames())
                     {
-                        AgamaItem curvVal = ca.GetCurveItem(curvName, posIndex, configIndex);
+                        AgamaItem curveItem = ca.GetCurveItem(curvName, posIndex, fuelIndex);
                         for (int pt = 0; pt < nPt; pt++)
                         {
                             // Point rows and curve-special rows gain one cell per curve. A curve
                             // without a given special property gets an empty cell, so the columns
                             // stay aligned.
-                            curveData.Values[pt].Add(curvVal.GetValueDisplayString(pt));
+                            curveData.Values[pt].Add(curveItem.GetValueDisplayString(pt));
                         }
                         for (int i = 0; i < ca.CurveSpecialNames.Length; i++)
                         {
-                            if (ca.CurveHasProperty(curvName, ca.CurveSpecialNames[i], posIndex, configIndex))
+                            if (ca.CurveHasProperty(curvName, ca.CurveSpecialNames[i], posIndex, fuelIndex))
                             {
                                 curveData.Values[off + i].Add(
                                     ca.GetSpecialCurveProperty(curvName,
                                         ca.CurveSpecialTagFragments[i],
-                                        posIndex, configIndex).GetValueDisplayString(0));
+                                        posIndex, fuelIndex).GetValueDisplayString(0));
                             }
                             else
                             {
@@ -1198,16 +1197,16 @@ namespace NorriZo
                         // off = 4 and the first group special is at 4 + 2 + 0 + 1 = 7. With no
                         // points it is at 0 + 2 + 0 + 1 = 3. Each of these rows holds only a label
                         // and one value.
-                        int z = off + ca.CurveSpecialNames.Length + i + 1;
-                        curveData.Values[z].Add(
-                            ca.GetSpecialGroupProperty(ca.GroupSpecialTagFragments[i], posIndex, configIndex)
+                        int groupSpecialRow = off + ca.CurveSpecialNames.Length + i + 1;
+                        curveData.Values[groupSpecialRow].Add(
+                            ca.GetSpecialGroupProperty(ca.GroupSpecialTagFragments[i], posIndex, fuelIndex)
                                 .GetValueDisplayString(0));
                     }
-                    cd.Add(curveData);
+                    curvesPrintData.Add(curveData);
                 }
             }
 
-            return cd;
+            return curvesPrintData;
         }
 
 
@@ -1278,7 +1277,7 @@ namespace NorriZo
                 var rowWidths = new List<List<float>>();
                 foreach (GroupPrintData groupPrintData in GroupsPrintData)
                 {
-                    foreach (var row in groupPrintData.Columns)
+                    foreach (var row in groupPrintData.Rows)
                     {
                         rowWidths.Add(ColumnWidths(row, g, PrintFont));
                     }
@@ -1349,14 +1348,14 @@ namespace NorriZo
                         // Each metadata row advances one line, unless a cell wraps to two or more
                         // lines. With lineHeight 16 and a comment measuring 48 high, the row
                         // advances 48.
-                        float y = lineHeight;
+                        float rowHeight = lineHeight;
                         for (int col = 0; col < row.Count; col++)
                         {
                             float allowWidth = e.MarginBounds.Right - x;
                             SizeF rectSize = g.MeasureString(row[col], PrintFont, (int) allowWidth);
-                            if ((rectSize.Height >= lineHeight*2) && rectSize.Height > y)
+                            if ((rectSize.Height >= lineHeight*2) && rectSize.Height > rowHeight)
                             {
-                                y = rectSize.Height;
+                                rowHeight = rectSize.Height;
                             }
                             g.DrawString(row[col], PrintFont, Brushes.Black,
                                 new RectangleF(x, PrintCursor, allowWidth, e.MarginBounds.Bottom - PrintCursor));
@@ -1364,7 +1363,7 @@ namespace NorriZo
                             // a 10-unit gap.
                             x += mdataWidths[col] + dataMargin;
                         }
-                        PrintCursor += y;
+                        PrintCursor += rowHeight;
                     }
                     PrintCursor += lineHeight;
                 }
@@ -1399,7 +1398,7 @@ namespace NorriZo
                     // page goes on, under its header again, on the pages after.
                     while (PrintGroupNumber < GroupsPrintData.Count &&
                            (e.MarginBounds.Bottom > (PrintCursor +
-                                                    PrintFont.GetHeight(g) * (0.5 + GroupsPrintData[PrintGroupNumber].Columns.Count) +
+                                                    PrintFont.GetHeight(g) * (0.5 + GroupsPrintData[PrintGroupNumber].Rows.Count) +
                                                     1.5 * PrintHeaderFont.GetHeight(g)) ||
                             PrintCursor == e.MarginBounds.Top))
                     {
@@ -1415,11 +1414,11 @@ namespace NorriZo
                             e.MarginBounds.Right, PrintCursor);
                         PrintCursor += headerSize.Height / 4;
 
-                        for (; PrintGroupRow < GroupsPrintData[PrintGroupNumber].Columns.Count; PrintGroupRow++)
+                        for (; PrintGroupRow < GroupsPrintData[PrintGroupNumber].Rows.Count; PrintGroupRow++)
                         {
                             if (PrintCursor + PrintFont.GetHeight(g) > e.MarginBounds.Bottom)
                                 break;
-                            List<String> dataRow = GroupsPrintData[PrintGroupNumber].Columns[PrintGroupRow];
+                            List<String> dataRow = GroupsPrintData[PrintGroupNumber].Rows[PrintGroupRow];
                             // Data rows are indented to 1.5 times the left margin, measured from
                             // the page edge. A left margin of 100 puts the first column at 150.
                             float columnX = e.MarginBounds.Left * 1.5f;
@@ -1430,7 +1429,7 @@ namespace NorriZo
                             }
                             PrintCursor += PrintFont.GetHeight(g);
                         }
-                        if (PrintGroupRow < GroupsPrintData[PrintGroupNumber].Columns.Count)
+                        if (PrintGroupRow < GroupsPrintData[PrintGroupNumber].Rows.Count)
                             break;
                         PrintGroupRow = 0;
                         PrintGroupNumber++;
@@ -1565,23 +1564,23 @@ namespace NorriZo
         /// </summary>
         private PrintSectionEnum GetNextPrintSection(PrintSectionEnum CurrentSection)
         {
-            PrintSectionEnum e_Return = PrintSectionEnum.eNone;
+            PrintSectionEnum nextSection = PrintSectionEnum.eNone;
             switch (CurrentSection)
             {
                 case PrintSectionEnum.eStart:
-                    if (PrintParameters) e_Return = PrintSectionEnum.eParameters;
-                    else if (PrintCurves) e_Return = PrintSectionEnum.eCurves;
-                    else if (PrintServos) e_Return = PrintSectionEnum.eServos;
+                    if (PrintParameters) nextSection = PrintSectionEnum.eParameters;
+                    else if (PrintCurves) nextSection = PrintSectionEnum.eCurves;
+                    else if (PrintServos) nextSection = PrintSectionEnum.eServos;
                     break;
                 case PrintSectionEnum.eParameters:
-                    if (PrintCurves) e_Return = PrintSectionEnum.eCurves;
-                    else if (PrintServos) e_Return = PrintSectionEnum.eServos;
+                    if (PrintCurves) nextSection = PrintSectionEnum.eCurves;
+                    else if (PrintServos) nextSection = PrintSectionEnum.eServos;
                     break;
                 case PrintSectionEnum.eCurves:
-                    if (PrintServos) e_Return = PrintSectionEnum.eServos;
+                    if (PrintServos) nextSection = PrintSectionEnum.eServos;
                     break;
             }
-            return e_Return;
+            return nextSection;
         }
 
         private void ToolStripMenuItemPrint_Click(object sender, EventArgs e)

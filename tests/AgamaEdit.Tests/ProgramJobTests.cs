@@ -133,9 +133,9 @@ namespace NorriZo.Tests {
       using (var gv = new DataGridView { AllowUserToAddRows = false, Dock = DockStyle.Fill }) {
         form.Controls.Add(gv);
         AgamaCatalogs.SetUpItemGrid(gv, env);
-        gv.Rows.Add(AgamaCatalogs.ListViewItemForAgamaItem(env.GetItem("pPurgeTime"), true));
-        gv.Rows.Add(AgamaCatalogs.ListViewItemForAgamaItem(env.GetItem("pAuxInputDelay"), true, 1));
-        gv.Rows.Add(AgamaCatalogs.ListViewItemForAgamaItem(env.GetItem("pFuel1Type"), true));
+        gv.Rows.Add(AgamaCatalogs.GridRowForAgamaItem(env.GetItem("pPurgeTime"), true));
+        gv.Rows.Add(AgamaCatalogs.GridRowForAgamaItem(env.GetItem("pAuxInputDelay"), true, 1));
+        gv.Rows.Add(AgamaCatalogs.GridRowForAgamaItem(env.GetItem("pFuel1Type"), true));
         form.Show();
         Application.DoEvents();
         Assert.Equal(new[] { "0", "0", "" }, Column(gv, "Min"));
